@@ -1,0 +1,7 @@
+namespace CyleMex.Controls
+{
+    public enum NumericStyle
+    {
+		Float = 0, HexNumber = 1, Integer = 2
+	}
+}

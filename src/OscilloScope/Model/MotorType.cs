@@ -1,0 +1,7 @@
+namespace CyleMex.OscilloScope.Model
+{
+    public enum MotorType
+    {
+        Rot = 0, Lin = 1
+    }
+}
