@@ -199,7 +199,7 @@ namespace CyleMex.OscilloScope
                 client.WriteAddressValue(0x9E70, trigger.Position); 
             }
 
-            if (sample.SelectedSampleMode == SampleMode.SingleFrame)
+            if (sample.SelectedSampleMode == SampleMode.SingleFrameWithHighPrecision)
             {
                 sampleTask = Task.Factory.StartNew(() => 
                 {

@@ -493,6 +493,53 @@ namespace CyleMex.Controls.Chart
             valuePositionMax = valuePositionMax2 - locationY;
         }
 
+        private void RefreshArea(out double pointPositionMin, out double valuePositionMax)
+        {
+            double valuePositionRange = chartAnalog.ActualHeight - 1;
+            double pointPositionRange = chartAnalog.ActualWidth;
+            double valuePositionMax2, valuePositionMin, pointPositionMax, pointPositionMin2;
+            CaculateAreaSize(analogChannels.Values, divHeight, pointRange, divWidth, valuePositionRange, pointPositionRange, out valuePositionMax2, out valuePositionMin, out pointPositionMax, out pointPositionMin2);
+
+            if (pointTrace || pointPositionMin2 + locationX + pointPositionRange > pointPositionMax)
+            {
+                locationX = pointPositionMax - pointPositionRange - pointPositionMin2;
+            }
+            if (locationX < 0)
+            {
+                locationX = 0;
+            }
+
+            if (valueTrace && analogChannels.TryGetValue(scaleChannelIndex, out ChartChannel channel) && channel.GetHistoryCount(0) > 0)
+            {
+                List<int> history = channel.GetHistory(0);
+                double value = channel.IsHex ? (uint)history[history.Count - 1] : channel.GetHistoryValue(0, history.Count - 1);
+                double position = (value + channel.Offset) / channel.Range * divHeight;
+                locationY = Math.Min(Math.Max(locationY, valuePositionMax2 - position - valuePositionRange), valuePositionMax2 - position);
+            }
+            if (locationY + valuePositionMin + valuePositionRange > valuePositionMax2)
+            {
+                locationY = valuePositionMax2 - valuePositionRange - valuePositionMin;
+            }
+            else if (locationY < 0)
+            {
+                locationY = 0;
+            }
+
+            isScrollHang = true;
+            hScroll.Maximum = pointPositionMax - pointPositionMin2 - pointPositionRange;
+            hScroll.ViewportSize = pointPositionRange;
+            hScroll.Value = locationX;
+            vScroll.Maximum = valuePositionMax2 - valuePositionMin - valuePositionRange;
+            vScroll.ViewportSize = valuePositionRange;
+            vScroll.Value = locationY;
+            isScrollHang = false;
+            lastAreaYMax = valuePositionMax2;
+            lastAreaYMin = valuePositionMin;
+
+            pointPositionMin = locationX;
+            valuePositionMax = valuePositionMax2 - locationY;
+        }
+
         public void Clear()
         {
             foreach (ChartChannel channel in analogChannels.Values)
@@ -1509,6 +1556,31 @@ namespace CyleMex.Controls.Chart
             zoomStart = false;
         }
 
+        private void ZoomIn(Rect zoomRect, Rect viewRect)
+        {
+            ZoomProperty property = new ZoomProperty();
+            property.PointRange = pointRange;
+            property.LocationX = locationX;
+            property.LocationY = locationY;
+            property.RateX = zoomRect.Width / viewRect.Width;
+            property.RateY = zoomRect.Height / viewRect.Height;
+            foreach (KeyValuePair<int, ChartChannel> item in analogChannels)
+            {
+                property.ValueRanges[item.Key] = item.Value.Range;
+                item.Value.Range *= property.RateY;
+            }
+            zoomHistory.Push(property);
+
+            zoomStartPoint = GetX(zoomRect.Left);
+            zoomStartValueLocation = (lastAreaYMax - locationY - zoomRect.Top) / property.RateY;
+            pointRange *= property.RateX;
+
+            SetScaleChannel(scaleChannelIndex);
+            Refresh(ChartRefreshOperation.ZoomIn);
+            ZoomChanged?.Invoke(this, new ZoomChangedEventArgs(Direction.In, property));
+            zoomActive = false;
+        }
+
         private void ZoomOut()
         {
             if (zoomHistory.Count > 0)
@@ -1742,6 +1814,23 @@ namespace CyleMex.Controls.Chart
                 }
             }
             pointPositionMax = maxCount * divWidth / pointRange;
+        }
+
+        private void CaculateAreaSize(IEnumerable<ChartChannel> channels, double divHeight, double pointRange, double divWidth, double valuePositionRange, double pointPositionRange, out double valuePositionMax, out double valuePositionMin, out double pointPositionMax, out double pointPositionMin)
+        {
+            GetValuePositionRange(channels, divHeight, out valuePositionMax, out valuePositionMin);
+            GetPointPositionRange(channels, pointRange, divWidth, out pointPositionMax, out pointPositionMin);
+
+            if (valuePositionMax - valuePositionMin < valuePositionRange)
+            {
+                double middle = (valuePositionMax + valuePositionMin) / 2;
+                valuePositionMax = middle + valuePositionRange / 2;
+                valuePositionMin = middle - valuePositionRange / 2;
+            }
+            if (pointPositionMax - pointPositionMin < pointPositionRange)
+            {
+                pointPositionMax = pointPositionMin + pointPositionRange;
+            }
         }
         #endregion
     }

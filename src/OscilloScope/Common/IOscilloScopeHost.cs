@@ -9,7 +9,7 @@ namespace CyleMex.OscilloScope.Common
         IntPtr ParentWindow { get; set; }
         DriverInfo DriverInfo { get; set; }
 
-        void AddPoint(int index, int value, bool isAnalog);
+        void AddPoint(int index, int value, bool isAnalog = true);
         void AddPoints(Dictionary<int, List<int>> analogDatas, Dictionary<int, List<int>> digitalDatas);
         void ShowWarning(String message);
         void StartSample();

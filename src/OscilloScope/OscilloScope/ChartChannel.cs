@@ -12,6 +12,16 @@ namespace CyleMex.Controls
 
         public ChartChannel() { }
 
+        public ChartChannel(int index, double range, double offset, Brush brush, bool isHex)
+        {
+            Index = index;
+            Range = range;
+            Offset = offset;
+            Brush = brush;
+            IsHex = isHex;
+            Visiable = true;
+        }
+
         public static int HistoryCountMax { get; set; } = 10;
 
         public int Index { get; set; }

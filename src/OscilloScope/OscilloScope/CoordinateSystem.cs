@@ -179,6 +179,57 @@ namespace CyleMex.Controls
             context.DrawGeometry(null, newPen, resGraph);
         }
 
+        private PointCollection GetPoints(double pointPositionMin, double pointRange, double divWidth, double valuePositionMax, double range, double divHeight, ChartChannel channel, int historyIndex, bool isSigned, double offset)
+        {
+            PointCollection points = new PointCollection();
+            double w = this.ActualWidth;
+            double h = this.ActualHeight;
+            double lX = double.NaN;
+            double lY = double.NaN;
+            List<int> history = channel.GetHistory(historyIndex);
+            for (int i = 0; i < history.Count; i++)
+            {
+                double v = isSigned ? channel.GetHistoryValue(historyIndex, i) : (uint)history[i];
+                double x = i * divWidth / pointRange - pointPositionMin;
+                double y = valuePositionMax - (v + offset) / range * divHeight;
+                if (x > w)
+                {
+                    if (y < 0)
+                    {
+                        ClipRightPoint0(points, lX, lY, x, y, h, w);
+                    }
+                    else if (y <= h)
+                    {
+                        ClipRightPoint1(points, lX, lY, x, y, h, w);
+                    }
+                    else
+                    {
+                        ClipRightPoint2(points, lX, lY, x, y, h, w);
+                    }
+                    break;
+                }
+                if (x >= 0)
+                {
+                    if (y < 0)
+                    {
+                        ClipLeftCenterPoint0(points, lX, lY, x, y, h, w);
+                    }
+                    else if (y <= h)
+                    {
+                        ClipLeftCenterPoint1(points, lX, lY, x, y, h, w);
+                        points.Add(new Point(x, y));
+                    }
+                    else
+                    {
+                        ClipLeftCenterPoint2(points, lX, lY, x, y, h, w);
+                    }
+                }
+                lX = x;
+                lY = y;
+            }
+            return points;
+        }
+
         private void ClipLeftCenterPoint0(PointCollection points, double lX, double lY, double x, double y, double h, double w)
         {
             double k = (y - lY) / (x - lX);

@@ -3,6 +3,7 @@ using System.Windows.Media;
 using System;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
+using CyleMex.OscilloScope.Model;
 
 namespace CyleMex.Blackbox.ViewModel
 {

@@ -188,12 +188,12 @@ namespace CyleMex.Blackbox.ViewModel
                 this.AnalogChannels.Add(new ChannelViewModel(
                     this,
                     index: i + 1,
-                    visible: true,
+                    isSelected: true,
                     source: null,
                     range: 50,
                     offset: 0,
                     color: new SolidColorBrush(this.brushCache[i]),
-                    isAwaysBaseline: true));
+                    isAnalog: true));
             }
 
             for (int i = 0; i < digitalChannelCount; i++)
@@ -201,12 +201,12 @@ namespace CyleMex.Blackbox.ViewModel
                 this.DigitalChannels.Add(new ChannelViewModel(
                     this,
                     index: i + 1,
-                    visible: true,
+                    isSelected: true,
                     source: null,
                     range: 1.6,
                     offset: (digitalChannelCount - i - 1) * 1.6,
                     color: new SolidColorBrush(this.brushCache[i]),
-                    isAwaysBaseline: false));
+                    isAnalog: false));
             }
 
             this.AnalogChannels[0].Source = this.AnalogChannelSources[0];

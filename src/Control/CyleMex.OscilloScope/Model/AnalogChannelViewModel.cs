@@ -6,7 +6,6 @@ using System.Linq;
 using PropertyChanged;
 using CyleMex.Controls.Chart;
 using CyleMex.OscilloScope.Model;
-using CyleMex.Helpers;
 using CyleMex.Resource;
 
 namespace CyleMex.OscilloScope.Model

@@ -30,7 +30,7 @@ namespace CyleMex.OscilloScope.Model
         public DateTime Time { get; set; }
         public string Remark { get; set; }
         
-        private void OnVisiableChanged()
+        private void OnVisibleChanged()
         {
             if (parent.HistoryOverlap)
             {
