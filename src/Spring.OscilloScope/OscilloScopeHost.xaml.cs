@@ -140,6 +140,7 @@ namespace CyleMex.OscilloScope
                 drainTimer.Stop();
                 DrainCache();
                 chart.SetPointTrace(false);
+                viewModel.IsCSVExportEnable = viewModel.SampleHistory.Count > 0;
                 viewModel.ProgressVisiable = false;
                 viewModel.IsRunning = false;
             }));
@@ -464,7 +465,7 @@ namespace CyleMex.OscilloScope
             SetHistoryVisiable();
             vm.IsCSVExportEnable = db.HistoryInfos.Count > 0;
             chart.SetEnableRefresh(true);
-            Adapt();
+            Dispatcher.BeginInvoke(new Action(Adapt), DispatcherPriority.ContextIdle);
         }
 
         private void AddFileHistory(List<SampleInfo> samples, Dictionary<int, DataInfo> datas, List<int> channelIndexes, int historyKey, bool isAnalog)
@@ -472,15 +473,12 @@ namespace CyleMex.OscilloScope
             for (int i = 0; i < samples.Count; i++)
             {
                 DataInfo data;
-                List<int> values;
-                if (datas.TryGetValue(samples[i].Index, out data) && data.Data.TryGetValue(historyKey, out values))
+                List<int> values = null;
+                if (datas.TryGetValue(samples[i].Index, out data))
                 {
-                    chart.AddPoints(channelIndexes[i], new List<int>(values), isAnalog);
+                    data.Data.TryGetValue(historyKey, out values);
                 }
-                else
-                {
-                    chart.AddPoints(channelIndexes[i], new List<int>(), isAnalog);
-                }
+                chart.AddPoints(channelIndexes[i], values ?? new List<int>(), isAnalog);
             }
         }
     }
