@@ -31,6 +31,7 @@ namespace CyleMex.OscilloScope
         private DriverInfo driverInfo;
         private DbModel dbModel;
         private MainViewModel viewModel;
+        private CursorStatisticsViewModel cursorViewModel;
 
         public OscilloScopeHost(IOscilloScopeClient client)
         {
@@ -52,6 +53,9 @@ namespace CyleMex.OscilloScope
             CommandBindings.Add(new CommandBinding(Command.ResetSampleConfig, (s, e) => viewModel.RefreshSampleConfigViewModel(), CanEditSampleConfig));
             CommandBindings.Add(new CommandBinding(Command.ExportCSVFile, OnExportCSVFile, (s, e) => e.CanExecute = viewModel.IsCSVExportEnable));
             CommandBindings.Add(new CommandBinding(Command.PickColor, OnPickColor, CanEdit));
+            CommandBindings.Add(new CommandBinding(Command.Cursor, OnCursor));
+            chart.Loaded += OnChartLoaded;
+            chart.CursorChanged += OnCursorChanged;
             PreviewKeyDown += OnPreviewKeyDown;
         }
 
@@ -354,6 +358,31 @@ namespace CyleMex.OscilloScope
                     digital.Color = color;
                 }
             }
+        }
+
+        private void OnChartLoaded(object sender, RoutedEventArgs e)
+        {
+            cursorViewModel = new CursorStatisticsViewModel(chart);
+            cursorPanel.DataContext = cursorViewModel;
+            chart.SetZoomEnable(true);
+        }
+
+        private void OnCursorChanged(object sender, EventArgs e)
+        {
+            if (cursorViewModel != null)
+            {
+                CursorStatistics.Fill(cursorViewModel, viewModel);
+            }
+        }
+
+        private void OnCursor(object sender, ExecutedRoutedEventArgs e)
+        {
+            bool visible = cursorPanel.Visibility != Visibility.Visible;
+            cursorPanel.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
+            cursorViewModel.IsHorizontalEnable = visible;
+            cursorViewModel.IsVeritalEnable = visible;
+            chart.SetZoomModifier(visible ? ModifierKeys.Alt : ModifierKeys.None);
+            OnCursorChanged(chart, EventArgs.Empty);
         }
 
         private void OnDeleteHistoryClick(object sender, RoutedEventArgs e)
