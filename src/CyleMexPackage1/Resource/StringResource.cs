@@ -128,7 +128,7 @@ namespace CyleMex.Resource
         public static String EmptyText = "空";
 
 
-        public static String[] TriggerSources { get; set; }
-        public static String[] TriggerEdges { get; set; }
+        public static String[] TriggerSources { get; set; } = new String[0];
+        public static String[] TriggerEdges { get; set; } = new String[0];
     }
 }

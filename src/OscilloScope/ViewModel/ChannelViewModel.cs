@@ -88,7 +88,10 @@ namespace CyleMex.Blackbox.ViewModel
 
         protected virtual void OnIsSelectedChanged()
         {
-            parent.Chart.SetAnalogVisiable(Index, IsSelected);
+            if (IsAnalog)
+                parent.Chart.SetAnalogVisiable(Index, IsSelected);
+            else
+                parent.Chart.SetDigitalVisiable(Index, IsSelected);
             parent.Chart.Refresh(ChartRefreshOperation.Refresh);
         }
         #endregion

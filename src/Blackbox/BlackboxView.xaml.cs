@@ -1,0 +1,87 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using CyleMex.Blackbox.ViewModel;
+using CyleMex.Controls.Chart;
+using CyleMex.Input;
+
+namespace CyleMex.Blackbox
+{
+    /// <summary>
+    /// The blackbox's view: the chart, the panel of its BlackboxViewModel and the cursor panel.
+    /// </summary>
+    public partial class BlackboxView : UserControl
+    {
+        private CursorStatisticsViewModel cursorViewModel;
+
+        public BlackboxView()
+        {
+            InitializeComponent();
+            chart.Loaded += OnChartLoaded;
+            chart.CursorChanged += OnCursorChanged;
+            CommandBindings.Add(new CommandBinding(Command.Cursor, OnCursor));
+            CommandBindings.Add(new CommandBinding(Command.Adapt, (s, e) => { chart.FitX(); chart.Refresh(ChartRefreshOperation.Refresh); }));
+            PreviewKeyDown += OnPreviewKeyDown;
+        }
+
+        private void OnChartLoaded(object sender, RoutedEventArgs e)
+        {
+            cursorViewModel = new CursorStatisticsViewModel(chart);
+            cursorPanel.DataContext = cursorViewModel;
+            chart.SetZoomEnable(true);
+        }
+
+        private void OnCursorChanged(object sender, EventArgs e)
+        {
+            var viewModel = DataContext as BlackboxViewModel;
+            if (cursorViewModel != null && viewModel != null)
+            {
+                OscilloScope.Model.CursorStatistics.Fill(cursorViewModel, viewModel);
+            }
+        }
+
+        private void OnCursor(object sender, ExecutedRoutedEventArgs e)
+        {
+            bool visible = cursorPanel.Visibility != Visibility.Visible;
+            cursorPanel.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
+            cursorViewModel.IsHorizontalEnable = visible;
+            cursorViewModel.IsVeritalEnable = visible;
+            chart.SetZoomModifier(visible ? ModifierKeys.Alt : ModifierKeys.None);
+            OnCursorChanged(chart, EventArgs.Empty);
+        }
+
+        private void OnPreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            var viewModel = DataContext as BlackboxViewModel;
+            if (viewModel == null || Keyboard.Modifiers != ModifierKeys.Control)
+            {
+                return;
+            }
+            switch (e.Key)
+            {
+                case Key.Up:
+                    viewModel.ScrollAnalogRange(-1);
+                    break;
+                case Key.Down:
+                    viewModel.ScrollAnalogRange(1);
+                    break;
+                case Key.Left:
+                    viewModel.ScrollPointRange(-1);
+                    break;
+                case Key.Right:
+                    viewModel.ScrollPointRange(1);
+                    break;
+                case Key.PageUp:
+                    viewModel.ScrollAnalogChannel(-1);
+                    break;
+                case Key.PageDown:
+                    viewModel.ScrollAnalogChannel(1);
+                    break;
+                default:
+                    return;
+            }
+            e.Handled = true;
+        }
+    }
+}
