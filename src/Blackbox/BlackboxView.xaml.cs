@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using CyleMex.Blackbox.ViewModel;
+using CyleMex.Controls;
 using CyleMex.Controls.Chart;
 using CyleMex.Input;
 
@@ -54,34 +55,10 @@ namespace CyleMex.Blackbox
         private void OnPreviewKeyDown(object sender, KeyEventArgs e)
         {
             var viewModel = DataContext as BlackboxViewModel;
-            if (viewModel == null || Keyboard.Modifiers != ModifierKeys.Control)
+            if (viewModel != null)
             {
-                return;
+                ScrollKeys.Handle(e, viewModel.ScrollAnalogRange, viewModel.ScrollPointRange, viewModel.ScrollAnalogChannel);
             }
-            switch (e.Key)
-            {
-                case Key.Up:
-                    viewModel.ScrollAnalogRange(-1);
-                    break;
-                case Key.Down:
-                    viewModel.ScrollAnalogRange(1);
-                    break;
-                case Key.Left:
-                    viewModel.ScrollPointRange(-1);
-                    break;
-                case Key.Right:
-                    viewModel.ScrollPointRange(1);
-                    break;
-                case Key.PageUp:
-                    viewModel.ScrollAnalogChannel(-1);
-                    break;
-                case Key.PageDown:
-                    viewModel.ScrollAnalogChannel(1);
-                    break;
-                default:
-                    return;
-            }
-            e.Handled = true;
         }
     }
 }

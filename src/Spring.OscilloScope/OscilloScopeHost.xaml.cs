@@ -392,34 +392,7 @@ namespace CyleMex.OscilloScope
 
         private void OnPreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (Keyboard.Modifiers != ModifierKeys.Control)
-            {
-                return;
-            }
-            switch (e.Key)
-            {
-                case Key.Up:
-                    viewModel.ScrollAnalogRange(-1);
-                    break;
-                case Key.Down:
-                    viewModel.ScrollAnalogRange(1);
-                    break;
-                case Key.Left:
-                    viewModel.ScrollPointRange(-1);
-                    break;
-                case Key.Right:
-                    viewModel.ScrollPointRange(1);
-                    break;
-                case Key.PageUp:
-                    viewModel.ScrollAnalogChannel(-1);
-                    break;
-                case Key.PageDown:
-                    viewModel.ScrollAnalogChannel(1);
-                    break;
-                default:
-                    return;
-            }
-            e.Handled = true;
+            ScrollKeys.Handle(e, viewModel.ScrollAnalogRange, viewModel.ScrollPointRange, viewModel.ScrollAnalogChannel);
         }
 
         private void ShowDbModel(DbModel db)
