@@ -35,6 +35,7 @@ namespace CyleMex.OscilloScope
 
         public OscilloScopeHost(IOscilloScopeClient client)
         {
+            InitializeLanguage();
             InitializeComponent();
             this.client = client;
             MainViewModel.MutexName = MainViewModel.MUTEX_Ramlock4000;
@@ -155,11 +156,14 @@ namespace CyleMex.OscilloScope
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 AddHistory(analogDatas, digitalDatas);
-                if (!viewModel.DisableAutoAdapt)
+                if (viewModel.DisableAutoAdapt)
+                {
+                    chart.Refresh(ChartRefreshOperation.Refresh);
+                }
+                else
                 {
                     Adapt();
                 }
-                chart.Refresh(ChartRefreshOperation.Refresh);
                 viewModel.IsCSVExportEnable = true;
                 viewModel.ProgressVisiable = false;
                 if (!(viewModel.SampleModel.Continuous && viewModel.SampleModel.IsContinuousEnable))
