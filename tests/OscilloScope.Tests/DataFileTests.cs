@@ -150,6 +150,16 @@ namespace CyleMex.Tests
         }
 
         [Fact]
+        public void Msmcsf_BindsTypesSavedUnderTheOldAssemblyName()
+        {
+            var binder = new BinaryDbAdapter.RenameBinder();
+
+            Assert.Equal(typeof(DbModel), binder.BindToType("CyleMex.OscilloScope, Version=1.0.0.0", "CyleMex.OscilloScope.DataBase.DbModel"));
+            Assert.Equal(typeof(List<SampleInfo>), binder.BindToType("mscorlib",
+                "System.Collections.Generic.List`1[[CyleMex.OscilloScope.DataBase.SampleInfo, CyleMex.OscilloScope, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null]]"));
+        }
+
+        [Fact]
         public void AdapterFactory_ChoosesByExtensionAndSampleMode()
         {
             Assert.IsType<CommonDbAdapter>(DbAdapterFactory.Create("CSV"));
