@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -21,6 +22,7 @@ namespace CyleMex.Blackbox
             InitializeComponent();
             chart.Loaded += OnChartLoaded;
             chart.CursorChanged += OnCursorChanged;
+            chart.SelectionChanged += OnSelectionChanged;
             CommandBindings.Add(new CommandBinding(Command.Cursor, OnCursor));
             CommandBindings.Add(new CommandBinding(Command.Adapt, (s, e) => { chart.FitX(); chart.Refresh(ChartRefreshOperation.Refresh); }));
             PreviewKeyDown += OnPreviewKeyDown;
@@ -50,6 +52,15 @@ namespace CyleMex.Blackbox
             cursorViewModel.IsVeritalEnable = visible;
             chart.SetZoomModifier(visible ? ModifierKeys.Alt : ModifierKeys.None);
             OnCursorChanged(chart, EventArgs.Empty);
+        }
+
+        private void OnSelectionChanged(object sender, EventArgs e)
+        {
+            var viewModel = DataContext as BlackboxViewModel;
+            if (viewModel != null)
+            {
+                viewModel.AnalogChannel = viewModel.AnalogChannels.FirstOrDefault(c => c.Index == chart.GetSelectedChannelIndex()) ?? viewModel.AnalogChannel;
+            }
         }
 
         private void OnPreviewKeyDown(object sender, KeyEventArgs e)

@@ -45,7 +45,7 @@ namespace CyleMex.OscilloScope
 
             CommandBindings.Add(new CommandBinding(Command.Sample, (s, e) => { if (viewModel.IsRunning) StopSample(); else StartSample(); }, (s, e) => e.CanExecute = !viewModel.IsReadOnly));
             CommandBindings.Add(new CommandBinding(Command.Reset, (s, e) => viewModel.ResetSampleCondition(), CanEdit));
-            CommandBindings.Add(new CommandBinding(Command.Clear, (s, e) => viewModel.ClearHistoryItem()));
+            CommandBindings.Add(new CommandBinding(Command.Clear, (s, e) => { viewModel.ClearHistoryItem(); viewModel.IsCSVExportEnable = false; }, (s, e) => e.CanExecute = viewModel.CanEdit));
             CommandBindings.Add(new CommandBinding(Command.Adapt, (s, e) => Adapt()));
             CommandBindings.Add(new CommandBinding(Command.UpdateSampleConfig, (s, e) => viewModel.UpdateSampleConfig(), CanEditSampleConfig));
             CommandBindings.Add(new CommandBinding(Command.CreateSampleConfig, OnCreateSampleConfig, CanEdit));
@@ -57,6 +57,7 @@ namespace CyleMex.OscilloScope
             CommandBindings.Add(new CommandBinding(Command.Cursor, OnCursor));
             chart.Loaded += OnChartLoaded;
             chart.CursorChanged += OnCursorChanged;
+            chart.SelectionChanged += (s, e) => viewModel.AnalogChannel = viewModel.AnalogChannels.FirstOrDefault(c => c.Index == chart.GetSelectedChannelIndex()) ?? viewModel.AnalogChannel;
             PreviewKeyDown += OnPreviewKeyDown;
         }
 
@@ -83,6 +84,7 @@ namespace CyleMex.OscilloScope
                 }
                 viewModel = new MainViewModel(chart, new OscilloScopeInternal(value, client), new SampleConfigManager(), value);
                 viewModel.Initialize();
+                viewModel.EnableRefreshHistory = true;
                 DataContext = viewModel;
             }
         }
@@ -252,8 +254,10 @@ namespace CyleMex.OscilloScope
                     viewModel.SampleHistory[i].Index++;
                 }
             }
+            viewModel.EnableRefreshHistory = false;
             viewModel.SampleHistory.Insert(0, new SampleHistoryViewModel(viewModel, true, 0, DateTime.Now, string.Empty));
             SetHistoryVisiable();
+            viewModel.EnableRefreshHistory = true;
         }
 
         private void SetHistoryVisiable()
@@ -308,7 +312,8 @@ namespace CyleMex.OscilloScope
 
         private void OnExportCSVFile(object sender, ExecutedRoutedEventArgs e)
         {
-            var dialog = new SaveFileDialog { Filter = "CSV|*.csv", DefaultExt = CommonDbAdapter.Suffix };
+            var adapter = DbAdapterFactory.Create(viewModel.SampleModel.SelectedSampleMode);
+            var dialog = new SaveFileDialog { Title = StringResource.SaveFile, Filter = adapter.Description + "|*." + adapter.Extension, DefaultExt = adapter.Extension };
             if (dialog.ShowDialog() != true)
             {
                 return;
@@ -339,7 +344,8 @@ namespace CyleMex.OscilloScope
             {
                 db.DigitalDataInfos[channel.Index] = new DataInfo(channel.Index, viewModel.SampleHistory.ToDictionary(h => h.Index, h => chart.GetDigitalData(channel.Index, h.Index)));
             }
-            new CommonDbAdapter { Path = dialog.FileName }.Save(db);
+            adapter.Path = dialog.FileName;
+            adapter.Save(db);
         }
 
         private void OnPickColor(object sender, ExecutedRoutedEventArgs e)
@@ -392,6 +398,7 @@ namespace CyleMex.OscilloScope
         private void OnDeleteHistoryClick(object sender, RoutedEventArgs e)
         {
             viewModel.DeleteHistoryItem();
+            viewModel.IsCSVExportEnable = viewModel.SampleHistory.Count > 0;
         }
 
         private void OnPreviewKeyDown(object sender, KeyEventArgs e)
@@ -464,11 +471,13 @@ namespace CyleMex.OscilloScope
                 AddFileHistory(db.AnalogSampleInfos, db.AnalogDataInfos, vm.AnalogChannels.Select(c => c.Index).ToList(), key, true);
                 AddFileHistory(db.DigitalSampleInfos, db.DigitalDataInfos, vm.DigitalChannels.Select(c => c.Index).ToList(), key, false);
             }
+            vm.EnableRefreshHistory = false;
             for (int h = 0; h < db.HistoryInfos.Count; h++)
             {
                 vm.SampleHistory.Add(new SampleHistoryViewModel(vm, h == 0, h, db.HistoryInfos[h].Item2, string.Empty));
             }
             SetHistoryVisiable();
+            vm.EnableRefreshHistory = true;
             vm.IsCSVExportEnable = db.HistoryInfos.Count > 0;
             chart.SetEnableRefresh(true);
             Dispatcher.BeginInvoke(new Action(Adapt), DispatcherPriority.ContextIdle);

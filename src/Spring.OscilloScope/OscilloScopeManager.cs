@@ -37,6 +37,8 @@ namespace CyleMex.OscilloScope
 
             OscilloScopeHost control = new OscilloScopeHost(client);
             control.ParentWindow = parent;
+            control.Width = width;
+            control.Height = height;
 
             var element = new AdornerDecorator { Child = (UIElement)control };
 

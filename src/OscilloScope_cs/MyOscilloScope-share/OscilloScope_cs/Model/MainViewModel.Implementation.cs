@@ -283,7 +283,7 @@ namespace CyleMex.OscilloScope.Model
         public void DeleteHistoryItem()
         {
             SampleHistoryViewModel shvm = null;
-            for (int i = 0; i < SampleHistory.Count; i++)
+            for (int i = SampleHistory.Count - 1; i >= 0; i--)
             {
                 shvm = SampleHistory[i];
                 if (shvm.Visible)
@@ -291,11 +291,13 @@ namespace CyleMex.OscilloScope.Model
                     foreach (var ch in AnalogChannels)
                     {
                         this.Chart.RemovePoints(ch.Index, shvm.Index);
+                    }
+                    foreach (var ch in DigitalChannels)
+                    {
                         this.Chart.RemovePoints(ch.Index, shvm.Index, false);
                     }
                     this.Chart.RemoveHistoryVisiable(shvm.Index);
                     SampleHistory.Remove(shvm);
-                    i--;
                 }
             }
             for (int i = 0; i < SampleHistory.Count; i++)
