@@ -27,6 +27,8 @@ namespace CyleMex.Tests
 
             cache.SetChannels(new[] { 2 });
             Assert.Equal(0, cache.GetCount(2));
+            cache.Add(1, 12);
+            Assert.Equal(0, cache.GetCount(1));
         }
     }
 }

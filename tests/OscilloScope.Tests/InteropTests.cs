@@ -13,6 +13,7 @@ namespace CyleMex.Tests
 
             Assert.Equal(1, Interop.CalculateINPTime(velocity, error, 10, 8));
             Assert.Equal(0, Interop.CalculateINPTime(new int[4], new[] { 3, 2, 1, 0 }, 10, 4));
+            Assert.Equal(1, Interop.CalculateINPTime(new int[4], new[] { 30, 2, 1, 0 }, 2, 4));
         }
 
         [Fact]

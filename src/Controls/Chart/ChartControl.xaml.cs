@@ -1558,6 +1558,11 @@ namespace CyleMex.Controls.Chart
 
         private void ZoomIn(Rect zoomRect, Rect viewRect)
         {
+            if (zoomRect.Width <= 0 || zoomRect.Height <= 0)
+            {
+                zoomActive = false;
+                return;
+            }
             ZoomProperty property = new ZoomProperty();
             property.PointRange = pointRange;
             property.LocationX = locationX;

@@ -25,7 +25,7 @@ namespace CyleMex.Controls
                 while (position < ActualHeight)
                 {
                     double value = index * range - offset;
-                    FormattedText text = CreateText(isHex ? string.Format("0x{0:X}", (long)value) : value.ToString(), brush);
+                    FormattedText text = CreateText(isHex ? string.Format("0x{0:X}", (long)value) : value.ToString("0.###"), brush);
                     dc.DrawText(text, new Point(ActualWidth - text.Width - 2, position - text.Height / 2));
                     position += divHeight;
                     index--;
@@ -41,7 +41,7 @@ namespace CyleMex.Controls
                 double position = index * divWidth - pointPositionMin;
                 while (position < ActualWidth)
                 {
-                    FormattedText text = CreateText((index * range).ToString(), brush);
+                    FormattedText text = CreateText((index * range).ToString("0.####"), brush);
                     dc.DrawText(text, new Point(position - text.Width / 2, 0));
                     position += divWidth;
                     index++;
