@@ -112,6 +112,23 @@ namespace CyleMex.Controls
 			, DependencyPropertyChangedEventArgs e)
 		{
 			var numb = d as NumericBox;
+			try
+			{
+				// 入力中の Text が既に同じ値を表すなら書き換えない
+				if((numb.NumericStyle == NumericStyle.HexNumber ? Convert.ToUInt64(numb.Text,16) : Convert.ToDecimal(numb.Text)) == (decimal)e.NewValue)
+				{
+					return;
+				}
+			}
+			catch(System.FormatException)
+			{
+			}
+			catch(System.OverflowException)
+			{
+			}
+			catch(System.ArgumentException)
+			{
+			}
 			switch(numb.NumericStyle)
 			{
              case NumericStyle.Float :

@@ -203,7 +203,8 @@ namespace CyleMex.OscilloScope
             {
                 sampleTask = Task.Factory.StartNew(() => 
                 {
-                    System.Threading.Mutex mutex = new System.Threading.Mutex(true, MainViewModel.MutexName); 
+                    bool owned;
+                    System.Threading.Mutex mutex = new System.Threading.Mutex(true, MainViewModel.MutexName, out owned); 
                     try
                     {
                         do
@@ -217,8 +218,6 @@ namespace CyleMex.OscilloScope
                             client.WriteAddressValue(0x9E1A, 0x1BBB);
                             SingelSample(analogChannels, digitalChannels, sample, trigger, scopeHost, progress, cancellationToken);
                         } while (sample.Continuous && sample.IsContinuousEnable);
-
-                        mutex.ReleaseMutex();
                     }
                     catch (Exception ex)
                     {
@@ -226,6 +225,10 @@ namespace CyleMex.OscilloScope
                     }
                     finally
                     {
+                        if (owned)
+                        {
+                            mutex.ReleaseMutex();
+                        }
                         mutex.Dispose();
                     }
                 }, cancellationToken, TaskCreationOptions.LongRunning, TaskScheduler.Current).ContinueWith(t =>
@@ -255,11 +258,11 @@ namespace CyleMex.OscilloScope
 
                 sampleTask = Task.Factory.StartNew(() =>
                 {
-                    System.Threading.Mutex mutex = new System.Threading.Mutex(true, MainViewModel.MutexName);
+                    bool owned;
+                    System.Threading.Mutex mutex = new System.Threading.Mutex(true, MainViewModel.MutexName, out owned);
                     try
                     {
                         HighPercisionScopeMutilSample(analogChannels, digitalChannels, sample, scopeHost, cancellationToken);
-                        mutex.ReleaseMutex();
                     }
                     catch (BufferIsFullException ex)
                     {
@@ -271,6 +274,10 @@ namespace CyleMex.OscilloScope
                     }
                     finally
                     {
+                        if (owned)
+                        {
+                            mutex.ReleaseMutex();
+                        }
                         mutex.Dispose();
                         client.WriteAddressValue(0x9E1A, 0x1EEE);
                     }

@@ -60,9 +60,10 @@ namespace CyleMex.OscilloScope
         /// <returns>示波器窗口句柄</returns>
         public static IntPtr OpenOfflineFrame(IntPtr parent, string path, string connect, string languagePostfix, IntPtr proc)
         {
+            Window window = null;
             try
             {
-                var window = new Window();
+                window = new Window();
                 var helper = new WindowInteropHelper(window);
                 helper.Owner = parent;
 
@@ -87,6 +88,7 @@ namespace CyleMex.OscilloScope
             }
             catch (Exception)
             {
+                window?.Close();
                 Win32MessageBox.Show(parent, 
                     StringResource.OpenFileFail,
                     StringResource.Tips,

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Runtime.Serialization;
 using Xunit;
 
 namespace CyleMex.Tests
@@ -157,6 +158,8 @@ namespace CyleMex.Tests
             Assert.Equal(typeof(DbModel), binder.BindToType("CyleMex.OscilloScope, Version=1.0.0.0", "CyleMex.OscilloScope.DataBase.DbModel"));
             Assert.Equal(typeof(List<SampleInfo>), binder.BindToType("mscorlib",
                 "System.Collections.Generic.List`1[[CyleMex.OscilloScope.DataBase.SampleInfo, CyleMex.OscilloScope, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null]]"));
+            Assert.Throws<SerializationException>(() => binder.BindToType("mscorlib", "System.IO.FileInfo"));
+            Assert.Throws<SerializationException>(() => binder.BindToType("mscorlib", "System.Collections.Generic.List`1[[System.IO.FileInfo, mscorlib]]"));
         }
 
         [Fact]

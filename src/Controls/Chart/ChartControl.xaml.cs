@@ -1145,6 +1145,7 @@ namespace CyleMex.Controls.Chart
         public void ClearDigitalChannel()
         {
             digitalChannels.Clear();
+            tags.Clear();
         }
 
         public void ClearLegends()

@@ -1,7 +1,9 @@
 namespace CyleMex.OscilloScope.DataBase
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
+    using System.Linq;
     using System.Reflection;
     using System.Runtime.Serialization;
     using System.Runtime.Serialization.Formatters.Binary;
@@ -66,15 +68,45 @@ namespace CyleMex.OscilloScope.DataBase
                 {
                     if (typeName.Contains("[["))
                     {
-                        return Type.GetType(typeName.Replace("CyleMex.OscilloScope,", "OscilloScope,"));
+                        return Allow(Type.GetType(typeName.Replace("CyleMex.OscilloScope,", "OscilloScope,")), typeName);
                     }
                     else
                     {
-                        return Type.GetType(string.Format("{0}, {1}", typeName, this.appAssembly));
+                        return Allow(Type.GetType(string.Format("{0}, {1}", typeName, this.appAssembly)), typeName);
                     }
                 }
 
-                return Type.GetType(typeName);
+                return Allow(Type.GetType(typeName), typeName);
+            }
+
+            /// <summary>
+            /// The framework types a <see cref="DbModel"/> holds; with this assembly's own types, the only ones a file may name.
+            /// </summary>
+            private static readonly Type[] FrameworkTypes =
+            {
+                typeof(int), typeof(DateTime), typeof(Version), typeof(List<>), typeof(Dictionary<,>), typeof(KeyValuePair<,>), typeof(Tuple<,>),
+                EqualityComparer<int>.Default.GetType().GetGenericTypeDefinition(),
+            };
+
+            private static Type Allow(Type type, string typeName)
+            {
+                if (type == null || !IsAllowed(type))
+                {
+                    throw new SerializationException(string.Format("The type {0} is not part of a sample file.", typeName));
+                }
+
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+
+                var definition = type.IsGenericType ? type.GetGenericTypeDefinition() : type;
+                return (definition.Assembly == typeof(DbModel).Assembly || FrameworkTypes.Contains(definition)) && type.GetGenericArguments().All(IsAllowed);
             }
         }
     }

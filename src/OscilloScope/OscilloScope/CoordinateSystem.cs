@@ -528,16 +528,16 @@ namespace CyleMex.Controls
                 }
                 else
                 {
-                    pX = w;
-                    pY = pX * k + b;
-                    if (pY <= h)
+                    pY = h;
+                    pX = (pY - b) / k;
+                    if (pX <= w)
                     {
                         points.Add(new Point(pX, pY));
                     }
 
-                    pY = h;
-                    pX = (pY - b) / k;
-                    if (pX <= w)
+                    pX = w;
+                    pY = pX * k + b;
+                    if (pY <= h)
                     {
                         points.Add(new Point(pX, pY));
                     }

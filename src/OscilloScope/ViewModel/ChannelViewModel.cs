@@ -27,13 +27,13 @@ namespace CyleMex.Blackbox.ViewModel
 
             this.parent = parent;
 
+            this.IsAnalog = isAnalog;
             this.Index      = index;
             this.IsSelected = isSelected;
             this.Source     = source;
             this.Range      = range;
             this.Offset     = offset;
             this.Color      = color;
-            this.IsAnalog = isAnalog;
 
             this.ScaleText = global::CyleMex.Resource.StringResource.ScaleText;
             this.OffsetText = global::CyleMex.Resource.StringResource.OffsetText;

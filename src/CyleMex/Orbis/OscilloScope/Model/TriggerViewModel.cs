@@ -151,7 +151,7 @@ namespace CyleMex.OscilloScope.Model
 
         private void OnSelectedTriggerSource0Changed()
         {
-            if (parent == null && parent.IsReadOnly)
+            if (parent == null || parent.IsReadOnly)
             {
                 return;
             }

@@ -437,7 +437,10 @@ namespace CyleMex.OscilloScope.Model
                 {
                     item.Visible = value;
                 }
-                SampleHistory[0].Visible = true;
+                if (SampleHistory.Count > 0)
+                {
+                    SampleHistory[0].Visible = true;
+                }
             }
 
             Chart.Refresh(ChartRefreshOperation.Refresh);
