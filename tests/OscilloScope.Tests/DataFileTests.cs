@@ -3,10 +3,12 @@ using CyleMex.OscilloScope.DataBase;
 using CyleMex.OscilloScope.Model;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Runtime.Serialization;
+using System.Threading;
 using Xunit;
 
 namespace CyleMex.Tests
@@ -98,7 +100,7 @@ namespace CyleMex.Tests
                 "CHN513,7,Servo on,0",
                 "FramePoints,2",
                 "SampleType,SingleFrameWithHighPrecision",
-                "SampleInterval(ms)," + 0.125,
+                "SampleInterval(ms),0.125",
                 "TriggerSource0,Axis 1,1",
                 "TriggerSource1,Speed,3",
                 "TriggerMode,Rise,2",
@@ -118,9 +120,20 @@ namespace CyleMex.Tests
         [Fact]
         public void CsvSave_MultiFrame_WritesOneColumnGroup()
         {
-            var lines = SaveCsv(CreateModel(SampleMode.MultipleFrameWithLowPrecision, 1));
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            string[] lines;
+            try
+            {
+                lines = SaveCsv(CreateModel(SampleMode.MultipleFrameWithLowPrecision, 1));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
 
             Assert.Equal("SampleType,MultipleFrameWithLowPrecision", lines[6]);
+            Assert.Equal("SampleInterval(ms),0.125", lines[7]);
             Assert.Equal(new[] { "Time(ms),CHN1,CHN2,CHN513", "0,1,-3,0", "1,2,,1" }, lines.Skip(lines.Length - 3));
         }
 

@@ -1214,6 +1214,10 @@ namespace CyleMex.Controls.Chart
             double x = GetX(point.X);
             foreach (ChartChannel channel in analogChannels.Values)
             {
+                if (!channel.Visiable)
+                {
+                    continue;
+                }
                 for (int i = 0; i < channel.HistoryCount; i++)
                 {
                     if (historyVisiable[i])
@@ -1226,12 +1230,12 @@ namespace CyleMex.Controls.Chart
                             int maxIndex = (int)Math.Ceiling(x);
                             if (minIndex == maxIndex)
                             {
-                                value = history[minIndex];
+                                value = channel.GetHistoryValue(i, minIndex);
                             }
                             else
                             {
-                                int minValue = history[minIndex];
-                                value = (history[maxIndex] - minValue) / (maxIndex - minIndex) * (x - minIndex) + minValue;
+                                double minValue = channel.GetHistoryValue(i, minIndex);
+                                value = (channel.GetHistoryValue(i, maxIndex) - minValue) / (maxIndex - minIndex) * (x - minIndex) + minValue;
                             }
 
                             if (Math.Abs(point.Y - GetYCoordinate(channel.Index, value)) < 5)

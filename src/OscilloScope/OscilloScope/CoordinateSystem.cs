@@ -242,6 +242,10 @@ namespace CyleMex.Controls
             double pY = 0;
             if (lX < 0)
             {
+                if (b < 0)
+                {
+                    return;
+                }
                 if (lY >= 0)
                 {
                     if (lY >= 0 && lY <= h)
@@ -394,6 +398,10 @@ namespace CyleMex.Controls
             double pY = 0;
             if (lX < 0)
             {
+                if (b > h)
+                {
+                    return;
+                }
                 if (lY >= 0)
                 {
                     if (lY >= 0 && lY <= h)
@@ -487,7 +495,10 @@ namespace CyleMex.Controls
                 {
                     pY = h;
                     pX = (pY - b) / k;
-                    points.Add(new Point(pX, pY));
+                    if (pX <= w)
+                    {
+                        points.Add(new Point(pX, pY));
+                    }
 
                     pX = w;
                     pY = pX * k + b;
@@ -498,7 +509,7 @@ namespace CyleMex.Controls
                         points.Add(new Point(pX, pY));
                         return;
                     }
-                    else
+                    else if (pY <= h)
                     {
                         points.Add(new Point(pX, pY));
                         return;
@@ -604,7 +615,12 @@ namespace CyleMex.Controls
 
                 pX = w;
                 pY = pX * k + b;
-                if (pY <= h)
+                if (pY > h)
+                {
+                    pY = h;
+                    pX = (pY - b) / k;
+                }
+                if (pY >= 0)
                 {
                     points.Add(new Point(pX, pY));
                     return;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.OleDb;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Linq;
@@ -468,7 +469,7 @@ namespace CyleMex.OscilloScope.DataBase
                         }
                         else if (argumentName == "SampleInterval(ms)")
                         {
-                            model.SampleInterval = double.Parse(parts[1]);
+                            model.SampleInterval = double.Parse(parts[1], CultureInfo.InvariantCulture);
                         }
                         else if (argumentName == "TriggerSource0")
                         {
@@ -504,6 +505,7 @@ namespace CyleMex.OscilloScope.DataBase
                         {
                             bool supportPositionTrigger;
                             bool.TryParse(parts[1], out supportPositionTrigger);
+                            model.SupportPositionTrigger = supportPositionTrigger;
                         }
                         else if (argumentName == "ReceivePoints")
                         {
@@ -660,7 +662,7 @@ namespace CyleMex.OscilloScope.DataBase
 
                 writer.WriteLine(string.Format("FramePoints,{0}", count));
                 writer.WriteLine(string.Format("SampleType,{0}", db.SampleMode));
-                writer.WriteLine(string.Format("SampleInterval(ms),{0}", db.SampleInterval));
+                writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "SampleInterval(ms),{0}", db.SampleInterval));
                 writer.WriteLine(
                     "TriggerSource0,{0},{1}",
                     db.TriggerInfo.TriggerSource0.Name,
