@@ -155,7 +155,7 @@ namespace CyleMex.Blackbox.ViewModel
                 else
                 {
                     int mask = 1 << realSource.BitIndex;
-                    IEnumerable<int> data = parent.DataSet[realSource.Number].Select(s=> ((s & mask) > 0 ? 1 : 0));
+                    IEnumerable<int> data = parent.DataSet[realSource.Number].Select(s=> ((s & mask) != 0 ? 1 : 0));
                     parent.Chart.AddLegend(Index, "", Source.ToString(), IsAnalog, false);
                     parent.Chart.RemovePoints(Index, 0,IsAnalog);
 
