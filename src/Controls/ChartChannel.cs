@@ -105,7 +105,7 @@ namespace CyleMex.Controls
             return dataCache[index];
         }
 
-        public double GetHistoryCount(int historyIndex)
+        public double GetPointCount(int historyIndex)
         {
             if (historyIndex < 0 || historyIndex >= HistoryCount)
             {

@@ -135,10 +135,10 @@ namespace CyleMex.Controls
 
         private void DrawGridLine(DrawingContext context, double pointPositionMin, double divWidth, double valuePositionMax, double divHeight)
         {
-            Pen datkPen = new Pen(Brushes.LightGray, 1);
+            Pen solidPen = new Pen(Brushes.LightGray, 1);
             Pen lightPen = new Pen(Brushes.LightGray, 1);
             lightPen.DashStyle = new DashStyle(new double[] { 2, 2 }, 0);
-            datkPen.Freeze();
+            solidPen.Freeze();
             lightPen.Freeze();
 
             var width = this.ActualWidth;
@@ -149,7 +149,7 @@ namespace CyleMex.Controls
             double position = index * divWidth - pointPositionMin;
             while (position < width)
             {
-                context.DrawLine(index % 5 == 0 ? datkPen : lightPen, new Point(position, 0), new Point(position, height));
+                context.DrawLine(index % 5 == 0 ? solidPen : lightPen, new Point(position, 0), new Point(position, height));
                 position += divWidth;
                 index++;
             }
@@ -159,7 +159,7 @@ namespace CyleMex.Controls
             position = valuePositionMax - index * divHeight;
             while (position < height)
             {
-                context.DrawLine(index % 5 == 0 ? datkPen : lightPen, new Point(0, position), new Point(width, position));
+                context.DrawLine(index % 5 == 0 ? solidPen : lightPen, new Point(0, position), new Point(width, position));
                 position += divHeight;
                 index--;
             }

@@ -54,13 +54,13 @@ namespace CyleMex.Controls
 		private void OnTextBoxPreviewTextInput(object sender, TextCompositionEventArgs e)
 		{
 			var txt = sender as TextBox;
-			var txt2 = txt.Text.Substring(0,txt.SelectionStart) + e.Text + txt.Text.Substring(txt.SelectionStart + txt.SelectionLength);
-			if(string.IsNullOrEmpty(txt2))			// センターラベルに変更する場合
+			var newText = txt.Text.Substring(0,txt.SelectionStart) + e.Text + txt.Text.Substring(txt.SelectionStart + txt.SelectionLength);
+			if(string.IsNullOrEmpty(newText))			// センターラベルに変更する場合
 			{
 				txt.Text = "0";						// センターラベルは"0"にする
 				return;
 			}
-			e.Handled = !IsDec(txt2,15);			// 10進数チェック
+			e.Handled = !IsDec(newText,15);			// 10進数チェック
 			return;
 		}
 

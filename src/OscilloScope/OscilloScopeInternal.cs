@@ -292,20 +292,20 @@ namespace CyleMex.OscilloScope
             int[] channelFunctions = new int[channelsCount];
             bool[] is32BitArray = new bool[supportAnalogChannelCount];
 
-            Dictionary<int, List<int>> analogRingBuffer = new Dictionary<int, List<int>>();
-            Dictionary<int, List<int>> DigitalRingBuffer = new Dictionary<int, List<int>>();
+            Dictionary<int, List<int>> analogPoints = new Dictionary<int, List<int>>();
+            Dictionary<int, List<int>> digitalPoints = new Dictionary<int, List<int>>();
 
             for (int i = 0; i < supportAnalogChannelCount; i++)
             {
                 channelFunctions[i] = analogChannels[i].SelectedChannelFunction.Number;
                 is32BitArray[i] = analogChannels[i].Is32Bit;
-                analogRingBuffer[analogChannels[i].Index] = new List<int>(512);
+                analogPoints[analogChannels[i].Index] = new List<int>(512);
             }
 
             for (int i = supportAnalogChannelCount; i < channelsCount; i++)
             {
                 channelFunctions[i] = digitalChannels[i - supportAnalogChannelCount].SelectedChannelFunction.Number;
-                DigitalRingBuffer[digitalChannels[i - supportAnalogChannelCount].Index] = new List<int>(512);
+                digitalPoints[digitalChannels[i - supportAnalogChannelCount].Index] = new List<int>(512);
             }
 
             int packageLength = 0;
@@ -421,7 +421,7 @@ namespace CyleMex.OscilloScope
                             segment = new ArraySegment<byte>(segment.Array, segment.Offset + 2, segment.Array.Length - segment.Offset - 2);
                         }
 
-                        analogRingBuffer[analogChannels[j].Index].Add(p);
+                        analogPoints[analogChannels[j].Index].Add(p);
                     }
                 }
 
@@ -429,18 +429,18 @@ namespace CyleMex.OscilloScope
                 {
                     p = segment.Array[segment.Offset] << 8 | segment.Array[segment.Offset + 1];
                     segment = new ArraySegment<byte>(segment.Array, segment.Offset + 2, segment.Array.Length - segment.Offset - 2);
-                    int cc = 0;
-                    for (int i_cnt = supportAnalogChannelCount; i_cnt < channelsCount; i_cnt++, cc++)
+                    int bit = 0;
+                    for (int i_cnt = supportAnalogChannelCount; i_cnt < channelsCount; i_cnt++, bit++)
                     {
                         if (channelFunctions[i_cnt] > 0)
                         {
-                            DigitalRingBuffer[digitalChannels[i_cnt - supportAnalogChannelCount].Index].Add((p >> cc) & 0x01);
+                            digitalPoints[digitalChannels[i_cnt - supportAnalogChannelCount].Index].Add((p >> bit) & 0x01);
                         }
                     }
                 }
             }
 
-            scopeHost.AddPoints(analogRingBuffer, DigitalRingBuffer);
+            scopeHost.AddPoints(analogPoints, digitalPoints);
         }
 
         /// <param name="askState"> 发1，等待采样完成；发2，等待存储完成</param>
@@ -472,7 +472,7 @@ namespace CyleMex.OscilloScope
         {
             int analogChannelCount = supportAnalogChannelCount;
             int digitalChannelCount = supportDigitalChannelCount;
-            int readRegCountPerFrame = analogChannelCount * 4;
+            int readByteCountPerFrame = analogChannelCount * 4;
             bool[] is32BitArray = new bool[analogChannelCount];
 
             for (int i = 0; i < analogChannelCount; i++)
@@ -480,7 +480,7 @@ namespace CyleMex.OscilloScope
                 is32BitArray[i] = analogChannels[i].Is32Bit;
             }
 
-            if (readRegCountPerFrame == 0 || analogChannelCount == 0)
+            if (readByteCountPerFrame == 0 || analogChannelCount == 0)
             {
                 return;
             }
@@ -497,16 +497,16 @@ namespace CyleMex.OscilloScope
                 digitalFunctionCodes[i] = digitalChannels[i].SelectedChannelFunction.Number;
             }
 
-            byte[] tmp = new byte[255];
+            byte[] buffer = new byte[255];
 
-            int readAddressOffset = readRegCountPerFrame / 2;
+            int readRegCount = readByteCountPerFrame / 2;
             while (client.IsConnected && !cancellationToken.IsCancellationRequested)
             {
-                uint count = client.ReadDataBlock(0x9E20, readAddressOffset, tmp);
+                uint count = client.ReadDataBlock(0x9E20, readRegCount, buffer);
 
-                ArraySegment<byte> segment = new ArraySegment<byte>(tmp);
+                ArraySegment<byte> segment = new ArraySegment<byte>(buffer);
 
-                if ((long)count != readRegCountPerFrame)
+                if ((long)count != readByteCountPerFrame)
                     break;
 
                 int point;
@@ -583,7 +583,7 @@ namespace CyleMex.OscilloScope
             return m_iRegLengthPerPoint;
         }
 
-        private int GetValidateDataRegCount(uint uDataPointIndex)
+        private int GetValidDataRegCount(uint uDataPointIndex)
         {
             byte[] WriteData = new byte[4];
             WriteData[0] = Convert.ToByte((uDataPointIndex >> 24) & 0xFF);
@@ -591,16 +591,16 @@ namespace CyleMex.OscilloScope
             WriteData[2] = Convert.ToByte((uDataPointIndex >> 8) & 0xFF);
             WriteData[3] = Convert.ToByte((uDataPointIndex >> 0) & 0xFF);
 
-            byte[] tmp = new byte[2];
-            if (client.WriteAndReadDataBlock(0x9E50, 2, WriteData, 0x9E54, 1, tmp) != 2)
+            byte[] countBytes = new byte[2];
+            if (client.WriteAndReadDataBlock(0x9E50, 2, WriteData, 0x9E54, 1, countBytes) != 2)
             {
                 return 0;
             }
 
-            return (tmp[0] << 8 | tmp[1]);
+            return (countBytes[0] << 8 | countBytes[1]);
         }
 
-        private int ReadValidateData(uint uDataPointIndex, int iDataRegCount, byte[] buffer)
+        private int ReadValidData(uint uDataPointIndex, int iDataRegCount, byte[] buffer)
         {
             byte[] WriteData = new byte[4];
             WriteData[0] = Convert.ToByte((uDataPointIndex >> 24) & 0xFF);
@@ -638,11 +638,11 @@ namespace CyleMex.OscilloScope
             }
 
             int zero_cnt = 0;
-            byte[] callback_buffer = new byte[iReadRegCount * 2];
+            byte[] buffer = new byte[iReadRegCount * 2];
             int sleepMilliseconds = (int)(sample.SelectedSampleRating) >= 10 ? (int)sample.SelectedSampleRating : 10;
 
-            int positive;
-            int tmp;
+            int bit;
+            int point;
             while (!cancellationToken.IsCancellationRequested)
             {
                 if (!client.IsConnected)
@@ -656,7 +656,7 @@ namespace CyleMex.OscilloScope
                     break;
                 }
 
-                int validCount = GetValidateDataRegCount(m_uReadRegTotal); //读取缓冲区是否还有数据
+                int validCount = GetValidDataRegCount(m_uReadRegTotal); //读取缓冲区是否还有数据
 
                 //可修改读取寄存器个数
                 if (validCount == 65535)
@@ -681,9 +681,9 @@ namespace CyleMex.OscilloScope
 
                     Thread.Sleep(1);
 
-                    int readRegCount = ReadValidateData(m_uReadRegTotal, iSamplePerCycle, callback_buffer);
+                    int readRegCount = ReadValidData(m_uReadRegTotal, iSamplePerCycle, buffer);
 
-                    ArraySegment<byte> segment = new ArraySegment<byte>(callback_buffer);
+                    ArraySegment<byte> segment = new ArraySegment<byte>(buffer);
                     if (iReadRegCount != readRegCount)  //返回数据个数不匹配
                     {
                         break;
@@ -700,28 +700,28 @@ namespace CyleMex.OscilloScope
                             {
                                 if (is32BitArray[i])
                                 {
-                                    tmp = segment.Array[segment.Offset] << 24 | segment.Array[segment.Offset + 1] << 16 | segment.Array[segment.Offset + 2] << 8 | segment.Array[segment.Offset + 3];
+                                    point = segment.Array[segment.Offset] << 24 | segment.Array[segment.Offset + 1] << 16 | segment.Array[segment.Offset + 2] << 8 | segment.Array[segment.Offset + 3];
                                     segment = new ArraySegment<byte>(segment.Array, segment.Offset + 4, segment.Array.Length - segment.Offset - 4);
                                 }
                                 else
                                 {
-                                    tmp = (Int16)(segment.Array[segment.Offset] << 8 | segment.Array[segment.Offset + 1]);
+                                    point = (Int16)(segment.Array[segment.Offset] << 8 | segment.Array[segment.Offset + 1]);
                                     segment = new ArraySegment<byte>(segment.Array, segment.Offset + 2, segment.Array.Length - segment.Offset - 2);
                                 }
-                                scopeHost.AddPoint(analogChannels[i].Index, tmp);
+                                scopeHost.AddPoint(analogChannels[i].Index, point);
                             }
                         }
 
                         if (_enableDigitalChannel)
                         {
-                            tmp = segment.Array[segment.Offset] << 8 | segment.Array[segment.Offset + 1];
+                            point = segment.Array[segment.Offset] << 8 | segment.Array[segment.Offset + 1];
                             segment = new ArraySegment<byte>(segment.Array, segment.Offset + 2, segment.Array.Length - segment.Offset - 2);
-                            positive = 0;
-                            for (int i = supportAnalogChannelCount; i < iChannelCount; i++, positive++)
+                            bit = 0;
+                            for (int i = supportAnalogChannelCount; i < iChannelCount; i++, bit++)
                             {
                                 if (function_code[i] > 0)
                                 {
-                                    scopeHost.AddPoint(digitalChannels[i - supportAnalogChannelCount].Index, (tmp >> positive) & 0x01, false);
+                                    scopeHost.AddPoint(digitalChannels[i - supportAnalogChannelCount].Index, (point >> bit) & 0x01, false);
                                 }
                             }
                         }

@@ -16,7 +16,7 @@ namespace CyleMex.Blackbox.ViewModel
     /// </summary>
     public class BlackboxViewModel : INotifyPropertyChanged
     {
-        private readonly Color[] brushCache = new Color[]
+        private readonly Color[] channelColors = new Color[]
         {
             Color.FromRgb(231, 76, 60),
             Color.FromRgb(142, 68, 173),
@@ -192,7 +192,7 @@ namespace CyleMex.Blackbox.ViewModel
                     source: null,
                     range: 50,
                     offset: 0,
-                    color: new SolidColorBrush(this.brushCache[i]),
+                    color: new SolidColorBrush(this.channelColors[i]),
                     isAnalog: true));
             }
 
@@ -205,7 +205,7 @@ namespace CyleMex.Blackbox.ViewModel
                     source: null,
                     range: 1.6,
                     offset: (digitalChannelCount - i - 1) * 1.6,
-                    color: new SolidColorBrush(this.brushCache[i]),
+                    color: new SolidColorBrush(this.channelColors[i]),
                     isAnalog: false));
             }
 

@@ -5,22 +5,22 @@ namespace CyleMex.Blackbox.ViewModel
 {
     public class DigitalStatisticsViewModel: INotifyPropertyChanged
     {
-        private int inde;
+        private int index;
 
         /// <summary>
         /// Gets or sets the channel index.
         /// </summary>
         public int Index
         {
-            get { return this.inde; }
+            get { return this.index; }
             set
             {
-                if (this.inde == value)
+                if (this.index == value)
                 {
                     return;
                 }
 
-                this.inde = value;
+                this.index = value;
                 this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(this.Index)));
             }
         }

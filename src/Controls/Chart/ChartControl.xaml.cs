@@ -43,7 +43,7 @@ namespace CyleMex.Controls.Chart
         private bool legendVisiable = false;
         private SortedDictionary<int, LegendItem> legends = new SortedDictionary<int, LegendItem>();
         private const int TimeLegendIndex = int.MinValue;
-        private const int DigitalChannlIndex = 1000;
+        private const int DigitalLegendIndexOffset = 1000;
 
         private bool zoomStart = false;
         private bool zoomEnable = false;
@@ -343,13 +343,13 @@ namespace CyleMex.Controls.Chart
                     break;
                 case ChartRefreshOperation.Refresh:
                     {
-                        bool pointTraceTemp = valueTrace;
-                        bool valueTraceTemp = pointTrace;
+                        bool savedValueTrace = valueTrace;
+                        bool savedPointTrace = pointTrace;
                         valueTrace = false;
                         pointTrace = false;
                         RefreshArea(out pointPositionMin, out valuePositionMax);
-                        valueTrace = pointTraceTemp;
-                        pointTrace = valueTraceTemp;
+                        valueTrace = savedValueTrace;
+                        pointTrace = savedPointTrace;
                     }
                     break;
                 case ChartRefreshOperation.ZoomIn:
@@ -509,7 +509,7 @@ namespace CyleMex.Controls.Chart
                 locationX = 0;
             }
 
-            if (valueTrace && analogChannels.TryGetValue(scaleChannelIndex, out ChartChannel channel) && channel.GetHistoryCount(0) > 0)
+            if (valueTrace && analogChannels.TryGetValue(scaleChannelIndex, out ChartChannel channel) && channel.GetPointCount(0) > 0)
             {
                 List<int> history = channel.GetHistory(0);
                 double value = channel.IsHex ? (uint)history[history.Count - 1] : channel.GetHistoryValue(0, history.Count - 1);
@@ -1097,12 +1097,12 @@ namespace CyleMex.Controls.Chart
             }
             else
             {
-                index += DigitalChannlIndex;
+                index += DigitalLegendIndexOffset;
                 if (legends.ContainsKey(index))
                 {
                     legends[index].Axis = axis;
                     legends[index].Name = name;
-                    legends[index].Brush = digitalChannels[index - DigitalChannlIndex].Brush;
+                    legends[index].Brush = digitalChannels[index - DigitalLegendIndexOffset].Brush;
                     legends[index].IsHex = isHex;
                 }
                 else
@@ -1127,7 +1127,7 @@ namespace CyleMex.Controls.Chart
         {
             if (!isAnalog)
             {
-                index += DigitalChannlIndex;
+                index += DigitalLegendIndexOffset;
             }
             if (legends.ContainsKey(index))
             {
@@ -1437,9 +1437,9 @@ namespace CyleMex.Controls.Chart
             }
             foreach (ChartChannel channel in digitalChannels.Values)
             {
-                if (legends.ContainsKey(channel.Index + DigitalChannlIndex))
+                if (legends.ContainsKey(channel.Index + DigitalLegendIndexOffset))
                 {
-                    LegendItem item = legends[channel.Index + DigitalChannlIndex];
+                    LegendItem item = legends[channel.Index + DigitalLegendIndexOffset];
                     item.Visibility = digitalChartVisiable ? Visibility.Visible : Visibility.Collapsed;
                     List<int> history = channel.GetHistory(historyIndex);
                     if (history.Count > pointPosition)
@@ -1760,7 +1760,7 @@ namespace CyleMex.Controls.Chart
                     }
                     else
                     {
-                        for (int i = 0; i < channel.GetHistoryCount(index); i++)
+                        for (int i = 0; i < channel.GetPointCount(index); i++)
                         {
                             double value = channel.GetHistoryValue(index, i);
                             valueMin = Math.Min(value, valueMin);

@@ -354,13 +354,13 @@ namespace CyleMex.OscilloScope.DataBase
                                     parameter.Value = "_" + name;
                                     this.command.Parameters.Add(parameter);
                                     this.seriesCode = 0;
-                                    var reader1 = this.command.ExecuteReader();
-                                    if (reader1.Read())
+                                    var dataReader = this.command.ExecuteReader();
+                                    if (dataReader.Read())
                                     {
-                                        this.seriesCode = reader1.GetInt32(0);
+                                        this.seriesCode = dataReader.GetInt32(0);
                                     }
 
-                                    reader1.Close();
+                                    dataReader.Close();
 
                                     this.initChannelName = true;
                                     this.initSeriesCode = true;
@@ -383,13 +383,13 @@ namespace CyleMex.OscilloScope.DataBase
                                     parameter.Value = string.Format("{0}000", this.seriesCode);
                                     this.command.Parameters.Add(parameter);
 
-                                    var reader1 = this.command.ExecuteReader();
-                                    if (reader1.Read())
+                                    var dataReader = this.command.ExecuteReader();
+                                    if (dataReader.Read())
                                     {
-                                        functionName = reader1.GetString(0);
+                                        functionName = dataReader.GetString(0);
                                     }
 
-                                    reader1.Close();
+                                    dataReader.Close();
                                 }
                             }
 
@@ -401,8 +401,8 @@ namespace CyleMex.OscilloScope.DataBase
                             if (index < DigitalOffset)
                             {
                                 var is32Bit = true;
-                                var axisSource = string.Empty;
-                                var functionClass = FunctionType.Standard;
+                                var functionClass = string.Empty;
+                                var functionType = FunctionType.Standard;
                                 var scale = 0;
 
                                 if (parts.Length > 4)
@@ -412,7 +412,7 @@ namespace CyleMex.OscilloScope.DataBase
 
                                 if (parts.Length > 5)
                                 {
-                                    axisSource = parts[5];
+                                    functionClass = parts[5];
                                 }
 
                                 if (parts.Length > 6)
@@ -426,8 +426,8 @@ namespace CyleMex.OscilloScope.DataBase
                                     is32Bit, 
                                     functionNumber, 
                                     functionName, 
-                                    axisSource, 
                                     functionClass, 
+                                    functionType, 
                                     scale));
                             }
                             else
@@ -592,10 +592,10 @@ namespace CyleMex.OscilloScope.DataBase
                                     break;
                                 }
 
-                                var content1 = parts[i++];
-                                if (!string.IsNullOrEmpty(content1))
+                                var cell = parts[i++];
+                                if (!string.IsNullOrEmpty(cell))
                                 {
-                                    analog.Data[history.Item1].Add(Convert.ToInt32(Convert.ToDouble(content1)));
+                                    analog.Data[history.Item1].Add(Convert.ToInt32(Convert.ToDouble(cell)));
                                 }
                             }
 
@@ -606,10 +606,10 @@ namespace CyleMex.OscilloScope.DataBase
                                     break;
                                 }
 
-                                var content1 = parts[i++];
-                                if (!string.IsNullOrEmpty(content1))
+                                var cell = parts[i++];
+                                if (!string.IsNullOrEmpty(cell))
                                 {
-                                    digital.Data[history.Item1].Add(Convert.ToInt32(content1));
+                                    digital.Data[history.Item1].Add(Convert.ToInt32(cell));
                                 }
                             }
                         }

@@ -85,7 +85,7 @@ namespace CyleMex.OscilloScope.Model
         /// <value>
         /// The valid value.
         /// </value>
-        public double ValidValue { get; set; }
+        public double EffectiveValue { get; set; }
 
         /// <summary>
         /// Gets or sets the v1.

@@ -68,7 +68,7 @@ namespace CyleMex.OscilloScope.Model
                 row.Max = span.Max;
                 row.Min = span.Min;
                 row.Mean = span.Mean;
-                row.ValidValue = span.Rms;
+                row.EffectiveValue = span.Rms;
                 row.V1 = chart.GetV1Value(row.Index);
                 row.V2 = chart.GetV2Value(row.Index);
                 row.VDifference = row.V2 - row.V1;

@@ -382,9 +382,9 @@ namespace CyleMex.OscilloScope.Model
 
         private string GetStringWithUnit(double rangePoint, double sampleRating)
         {
-            double upUnitReach = rangePoint * sampleRating;
-            return upUnitReach < 1000.0 ?
-                    string.Format("{0}ms", upUnitReach) : string.Format("{0}s", upUnitReach / 1000.0);
+            double milliseconds = rangePoint * sampleRating;
+            return milliseconds < 1000.0 ?
+                    string.Format("{0}ms", milliseconds) : string.Format("{0}s", milliseconds / 1000.0);
         }
 
         public void ResetDefaultTimeRange()
