@@ -49,7 +49,7 @@ namespace CyleMex.Blackbox
             bool visible = cursorPanel.Visibility != Visibility.Visible;
             cursorPanel.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
             cursorViewModel.IsHorizontalEnable = visible;
-            cursorViewModel.IsVeritalEnable = visible;
+            cursorViewModel.IsVerticalEnable = visible;
             chart.SetZoomModifier(visible ? ModifierKeys.Alt : ModifierKeys.None);
             OnCursorChanged(chart, EventArgs.Empty);
         }

@@ -19,7 +19,7 @@ namespace CyleMex.Controls
             Offset = offset;
             Brush = brush;
             IsHex = isHex;
-            Visiable = true;
+            Visible = true;
         }
 
         public static int HistoryCountMax { get; set; } = 10;
@@ -34,7 +34,7 @@ namespace CyleMex.Controls
 
         public bool IsHex { get; set; }
 
-        public bool Visiable { get; set; }
+        public bool Visible { get; set; }
 
         public int Scale
         {

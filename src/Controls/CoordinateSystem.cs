@@ -99,7 +99,7 @@ namespace CyleMex.Controls
             _divHeight = divHeight;
         }
 
-        public void Refresh(IEnumerable<ChartChannel> chartChannels, Dictionary<int, bool> historyVisiable)
+        public void Refresh(IEnumerable<ChartChannel> chartChannels, Dictionary<int, bool> historyVisible)
         {
             using (DrawingContext dc = painter.RenderOpen())
             {
@@ -112,13 +112,13 @@ namespace CyleMex.Controls
 
                 foreach (var channel in chartChannels)
                 {
-                    if (channel.Visiable)
+                    if (channel.Visible)
                     {
                         int loopCount = 0;
                         for (int historyIndex = 0; historyIndex < channel.HistoryCount; historyIndex++)
                         {
                             Brush brush = channel.Brush.CloneCurrentValue();
-                            if (historyVisiable.TryGetValue(historyIndex, out var visiable) && visiable)
+                            if (historyVisible.TryGetValue(historyIndex, out var visible) && visible)
                             {
                                 if (loopCount > 0)
                                 {

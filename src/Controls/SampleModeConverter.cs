@@ -15,7 +15,7 @@ namespace CyleMex.Controls
                 switch ((SampleMode)value)
                 {
                     case SampleMode.SingleFrameWithHighPrecision:
-                        str = StringResource.SingelFrameHighPrecisionText;
+                        str = StringResource.SingleFrameHighPrecisionText;
                         break;
 
                     case SampleMode.MultipleFrameWithLowPrecision:
@@ -37,7 +37,7 @@ namespace CyleMex.Controls
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             var mode = value as string;
-            if (mode == StringResource.SingelFrameHighPrecisionText)
+            if (mode == StringResource.SingleFrameHighPrecisionText)
             {
                 return SampleMode.SingleFrameWithHighPrecision;
             }

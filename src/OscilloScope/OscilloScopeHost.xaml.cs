@@ -65,7 +65,7 @@ namespace CyleMex.OscilloScope
 
         public string ConnectString { get; set; }
 
-        public string MutilLangDbPostfix { get; set; }
+        public string MultiLangDbPostfix { get; set; }
 
         public DriverInfo DriverInfo
         {
@@ -124,7 +124,7 @@ namespace CyleMex.OscilloScope
             cancellation = new CancellationTokenSource();
             viewModel.IsRunning = true;
             viewModel.SampleProgress = 0;
-            viewModel.ProgressVisiable = true;
+            viewModel.ProgressVisible = true;
             var progress = new Progress<double>(p => viewModel.SampleProgress = p);
             if (viewModel.SampleModel.SelectedSampleMode != SampleMode.SingleFrameWithHighPrecision)
             {
@@ -148,7 +148,7 @@ namespace CyleMex.OscilloScope
                 DrainCache();
                 chart.SetPointTrace(false);
                 viewModel.IsCSVExportEnable = viewModel.SampleHistory.Count > 0;
-                viewModel.ProgressVisiable = false;
+                viewModel.ProgressVisible = false;
                 viewModel.IsRunning = false;
             }));
         }
@@ -167,7 +167,7 @@ namespace CyleMex.OscilloScope
                     Adapt();
                 }
                 viewModel.IsCSVExportEnable = true;
-                viewModel.ProgressVisiable = false;
+                viewModel.ProgressVisible = false;
                 if (!(viewModel.SampleModel.Continuous && viewModel.SampleModel.IsContinuousEnable))
                 {
                     viewModel.IsRunning = false;
@@ -256,15 +256,15 @@ namespace CyleMex.OscilloScope
             }
             viewModel.EnableRefreshHistory = false;
             viewModel.SampleHistory.Insert(0, new SampleHistoryViewModel(viewModel, true, 0, DateTime.Now, string.Empty));
-            SetHistoryVisiable();
+            SetHistoryVisible();
             viewModel.EnableRefreshHistory = true;
         }
 
-        private void SetHistoryVisiable()
+        private void SetHistoryVisible()
         {
             foreach (var history in viewModel.SampleHistory)
             {
-                chart.SetHistoryVisiable(history.Index, history.Visible);
+                chart.SetHistoryVisible(history.Index, history.Visible);
             }
         }
 
@@ -390,7 +390,7 @@ namespace CyleMex.OscilloScope
             bool visible = cursorPanel.Visibility != Visibility.Visible;
             cursorPanel.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
             cursorViewModel.IsHorizontalEnable = visible;
-            cursorViewModel.IsVeritalEnable = visible;
+            cursorViewModel.IsVerticalEnable = visible;
             chart.SetZoomModifier(visible ? ModifierKeys.Alt : ModifierKeys.None);
             OnCursorChanged(chart, EventArgs.Empty);
         }
@@ -422,8 +422,8 @@ namespace CyleMex.OscilloScope
                 SupportDigitalChannelCount = db.DigitalSampleInfos.Count,
                 SupportPositionTrigger = db.SupportPositionTrigger,
                 SupportChannelTrigger = db.TriggerInfo.TriggerSource0.Value == TriggerViewModel.ChannelTriggerSource.Value,
-                AnalogChannelFuntions = db.AnalogSampleInfos.Select(s => new AnalogChannelFunction((ushort)s.FunctionNumber, s.FunctionName, s.FunctionClass, s.FunctionType, s.Scale)).ToList(),
-                DigitalChannelFuntions = db.DigitalSampleInfos.Select(s => new DigitalChannelFunction((ushort)s.FunctionNumber, s.FunctionName, s.FunctionType)).ToList(),
+                AnalogChannelFunctions = db.AnalogSampleInfos.Select(s => new AnalogChannelFunction((ushort)s.FunctionNumber, s.FunctionName, s.FunctionClass, s.FunctionType, s.Scale)).ToList(),
+                DigitalChannelFunctions = db.DigitalSampleInfos.Select(s => new DigitalChannelFunction((ushort)s.FunctionNumber, s.FunctionName, s.FunctionType)).ToList(),
                 TriggerSources = new List<TriggerSource> { db.TriggerInfo.TriggerSource1 },
                 TriggerModes = new List<TriggerMode> { db.TriggerInfo.TriggerMode },
                 AxisGroups = new List<Tuple<int, int>>(),
@@ -476,7 +476,7 @@ namespace CyleMex.OscilloScope
             {
                 vm.SampleHistory.Add(new SampleHistoryViewModel(vm, h == 0, h, db.HistoryInfos[h].Item2, string.Empty));
             }
-            SetHistoryVisiable();
+            SetHistoryVisible();
             vm.EnableRefreshHistory = true;
             vm.IsCSVExportEnable = db.HistoryInfos.Count > 0;
             chart.SetEnableRefresh(true);

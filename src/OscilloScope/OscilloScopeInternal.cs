@@ -50,13 +50,13 @@ namespace CyleMex.OscilloScope
         /// </summary>
         public void SetChannel(AnalogChannelViewModel channel)
         {
-            SetChannle(channel.Index - 1, channel.SelectedChannelFunction.Number, channel.Is32Bit, channel.CurrentAxis - 1);
+            SetChannel(channel.Index - 1, channel.SelectedChannelFunction.Number, channel.Is32Bit, channel.CurrentAxis - 1);
         }
 
         /// <summary>
         /// 设置通道
         /// </summary>
-        public void SetChannle(int channelIndex, ushort functionCode, bool is32Bit, int axisIndex)
+        public void SetChannel(int channelIndex, ushort functionCode, bool is32Bit, int axisIndex)
         {
             if (channelIndex >= supportAnalogChannelCount)
             {
@@ -216,7 +216,7 @@ namespace CyleMex.OscilloScope
 
                             Thread.Sleep(20); //确认驱动器处理完成
                             client.WriteAddressValue(0x9E1A, 0x1BBB);
-                            SingelSample(analogChannels, digitalChannels, sample, trigger, scopeHost, progress, cancellationToken);
+                            SingleSample(analogChannels, digitalChannels, sample, trigger, scopeHost, progress, cancellationToken);
                         } while (sample.Continuous && sample.IsContinuousEnable);
                     }
                     catch (Exception ex)
@@ -240,7 +240,7 @@ namespace CyleMex.OscilloScope
             {
                 sampleTask = Task.Factory.StartNew(() =>
                 {
-                    MutilSample(analogChannels, digitalChannels, sample, scopeHost, cancellationToken);
+                    MultiSample(analogChannels, digitalChannels, sample, scopeHost, cancellationToken);
                 }, cancellationToken, TaskCreationOptions.LongRunning, TaskScheduler.Current).ContinueWith(t =>
                 {
                     return client.WriteAddressValue(0x9E1A, 0x1EEE);
@@ -262,7 +262,7 @@ namespace CyleMex.OscilloScope
                     System.Threading.Mutex mutex = new System.Threading.Mutex(true, MainViewModel.MutexName, out owned);
                     try
                     {
-                        HighPercisionScopeMutilSample(analogChannels, digitalChannels, sample, scopeHost, cancellationToken);
+                        HighPrecisionScopeMultiSample(analogChannels, digitalChannels, sample, scopeHost, cancellationToken);
                     }
                     catch (BufferIsFullException ex)
                     {
@@ -286,7 +286,7 @@ namespace CyleMex.OscilloScope
         }
 
         //通讯合集3
-        private void SingelSample(IList<AnalogChannelViewModel> analogChannels, IList<DigitalChannelViewModel> digitalChannels, SampleViewModel sample, TriggerViewModel trigger, IOscilloScopeHost scopeHost, IProgress<double> progress, CancellationToken cancellationToken)
+        private void SingleSample(IList<AnalogChannelViewModel> analogChannels, IList<DigitalChannelViewModel> digitalChannels, SampleViewModel sample, TriggerViewModel trigger, IOscilloScopeHost scopeHost, IProgress<double> progress, CancellationToken cancellationToken)
         {
             int channelsCount = supportAnalogChannelCount + supportDigitalChannelCount;
             int[] channelFunctions = new int[channelsCount];
@@ -468,7 +468,7 @@ namespace CyleMex.OscilloScope
         }
 
         //通讯合集4
-        private void MutilSample(IList<AnalogChannelViewModel> analogChannels, IList<DigitalChannelViewModel> digitalChannels, SampleViewModel sample, IOscilloScopeHost scopeHost, CancellationToken cancellationToken)
+        private void MultiSample(IList<AnalogChannelViewModel> analogChannels, IList<DigitalChannelViewModel> digitalChannels, SampleViewModel sample, IOscilloScopeHost scopeHost, CancellationToken cancellationToken)
         {
             int analogChannelCount = supportAnalogChannelCount;
             int digitalChannelCount = supportDigitalChannelCount;
@@ -617,7 +617,7 @@ namespace CyleMex.OscilloScope
             return iDataRegCount;
         }
 
-        private void HighPercisionScopeMutilSample(IList<AnalogChannelViewModel> analogChannels, IList<DigitalChannelViewModel> digitalChannels, SampleViewModel sample, IOscilloScopeHost scopeHost, CancellationToken cancellationToken)
+        private void HighPrecisionScopeMultiSample(IList<AnalogChannelViewModel> analogChannels, IList<DigitalChannelViewModel> digitalChannels, SampleViewModel sample, IOscilloScopeHost scopeHost, CancellationToken cancellationToken)
         {
             int iChannelCount = supportAnalogChannelCount + supportDigitalChannelCount;
             int iSamplePerCycle = m_iRegLengthPerGiantFrame;

@@ -76,7 +76,7 @@ namespace CyleMex.OscilloScope
                 scope.ParentWindow = helper.Handle;
                 scope.InitializeLanguage();
                 scope.ConnectString = connect;
-                scope.MutilLangDbPostfix = languagePostfix;
+                scope.MultiLangDbPostfix = languagePostfix;
                 var adapter = DbAdapterFactory.Create(System.IO.Path.GetExtension(path).TrimStart('.'));
                 adapter.Path = path;
                 adapter.ConnectString = connect;

@@ -57,7 +57,7 @@ namespace CyleMex.Resource
         public const int IDSTR_ChannelTriggerText = 41150;
 
 
-        public const int IDSTR_SingelFrameHighPrecisionText = 41151;
+        public const int IDSTR_SingleFrameHighPrecisionText = 41151;
         public const int IDSTR_MultiFrameLowPrecisionText = 41152;
         public const int IDSTR_MultiFrameHighPrecisionText = 41153;
         public const int IDSTR_StopText = 40706;
@@ -199,7 +199,7 @@ namespace CyleMex.Resource
             StringResource.AxisText = GetValueOrDefault(map, IDSTR_AxisText);
             StringResource.ChannelTriggerText = GetValueOrDefault(map, IDSTR_ChannelTriggerText);
 
-            StringResource.SingelFrameHighPrecisionText = GetValueOrDefault(map, IDSTR_SingelFrameHighPrecisionText);
+            StringResource.SingleFrameHighPrecisionText = GetValueOrDefault(map, IDSTR_SingleFrameHighPrecisionText);
             StringResource.MultiFrameLowPrecisionText = GetValueOrDefault(map, IDSTR_MultiFrameLowPrecisionText);
             StringResource.MultiFrameHighPrecisionText = GetValueOrDefault(map, IDSTR_MultiFrameHighPrecisionText);
             StringResource.StopText = GetValueOrDefault(map, IDSTR_StopText);
@@ -230,7 +230,7 @@ namespace CyleMex.Resource
             StringResource.Default = GetValueOrDefault(map, IDSTR_Default);
             StringResource.Settings = GetValueOrDefault(map, IDSTR_Settings);
 
-            StringResource.CurSorTip = GetValueOrDefault(map, IDSTR_CursorTip);
+            StringResource.CursorTip = GetValueOrDefault(map, IDSTR_CursorTip);
             StringResource.SettingTime = GetValueOrDefault(map, IDSTR_SettingTime);
             StringResource.Compute = GetValueOrDefault(map, IDSTR_Compute);
             StringResource.InPlaceRange = GetValueOrDefault(map, IDSTR_InPlaceRange);

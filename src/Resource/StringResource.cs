@@ -56,7 +56,7 @@ namespace CyleMex.Resource
         public static String ChannelTriggerText { get; set; } = "通道触发";
 
 
-        public static String SingelFrameHighPrecisionText { get; set; } = "单帧高精度";
+        public static String SingleFrameHighPrecisionText { get; set; } = "单帧高精度";
         public static String MultiFrameLowPrecisionText { get; set; } = "多帧低精度";
         public static String MultiFrameHighPrecisionText { get; set; } = "多帧高精度";
         public static String StopText { get; set; } = "停止";
@@ -90,7 +90,7 @@ namespace CyleMex.Resource
         public static String Default = "默认";
         public static String Settings = "配置";
 
-        public static String CurSorTip = "打开游标后，如果需要进行缩放可使用ALT+框选进行缩放";
+        public static String CursorTip = "打开游标后，如果需要进行缩放可使用ALT+框选进行缩放";
         public static String SettingTime = "整定时间";
         public static String Compute = "计算";
         public static String InPlaceRange = "到位范围";

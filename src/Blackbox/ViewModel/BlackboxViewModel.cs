@@ -142,7 +142,7 @@ namespace CyleMex.Blackbox.ViewModel
             this.AnalogChannelSources = new ObservableCollection<ChannelSource>(analogChannels);
             this.AnalogChannelSources.Insert(0, ChannelSource.Null);
             this.AnalogChannels = new ObservableCollection<ChannelViewModel>();
-            this.AnalogChannels.CollectionChanged += this.AnalogChannnelsChanged;
+            this.AnalogChannels.CollectionChanged += this.AnalogChannelsChanged;
 
             this.DigitalChannelSources = new ObservableCollection<BitChannelSource>();
             this.DigitalChannelSources.Insert(0, BitChannelSource.Null);
@@ -211,9 +211,9 @@ namespace CyleMex.Blackbox.ViewModel
 
             this.AnalogChannels[0].Source = this.AnalogChannelSources[0];
             this.AnalogChannel = this.AnalogChannels[0];
-            this.Chart.SetHistoryVisiable(0, true);
+            this.Chart.SetHistoryVisible(0, true);
             this.Chart.SetEnableRefresh(true);
-            this.Chart.SetLegendVisiable(true);
+            this.Chart.SetLegendVisible(true);
             this.Chart.Refresh();
 
             this.PointRangeCollection = new ObservableCollection<ValueNameViewModel<double>>();
@@ -382,7 +382,7 @@ namespace CyleMex.Blackbox.ViewModel
             this.Chart.Refresh(ChartRefreshOperation.Refresh);
         }
 
-        private void AnalogChannnelsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void AnalogChannelsChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             switch (e.Action)
             {

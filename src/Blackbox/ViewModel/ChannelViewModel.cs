@@ -89,9 +89,9 @@ namespace CyleMex.Blackbox.ViewModel
         protected virtual void OnIsSelectedChanged()
         {
             if (IsAnalog)
-                parent.Chart.SetAnalogVisiable(Index, IsSelected);
+                parent.Chart.SetAnalogVisible(Index, IsSelected);
             else
-                parent.Chart.SetDigitalVisiable(Index, IsSelected);
+                parent.Chart.SetDigitalVisible(Index, IsSelected);
             parent.Chart.Refresh(ChartRefreshOperation.Refresh);
         }
         #endregion

@@ -34,7 +34,7 @@ namespace CyleMex.Blackbox.ViewModel
 
             this.V2Position  = chart.GetV2();
 
-            this.IsVeritalEnable    = false;
+            this.IsVerticalEnable    = false;
             this.IsHorizontalEnable = false;
             this.AnalogData         = new ObservableCollection<AnalogStatisticsViewModel>();
             this.DigitalData        = new ObservableCollection<DigitalStatisticsViewModel>();
@@ -192,12 +192,12 @@ namespace CyleMex.Blackbox.ViewModel
                 }
 
                 this.v2Position = value;
-                this.OnV2PositoinChanged();
+                this.OnV2PositionChanged();
                 this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(this.V2Position)));
             }
         }
 
-        private void OnV2PositoinChanged()
+        private void OnV2PositionChanged()
         {
             Chart?.SetV2(V2Position, true);
         }
@@ -368,30 +368,30 @@ namespace CyleMex.Blackbox.ViewModel
 
         #region IsVerticalEnable property
 
-        private bool isVertialEnable;
+        private bool isVerticalEnable;
 
         /// <summary>
         /// Gets or sets a value indicating whether the value cursors are shown.
         /// </summary>
-        public bool IsVeritalEnable
+        public bool IsVerticalEnable
         {
-            get { return this.isVertialEnable; }
+            get { return this.isVerticalEnable; }
             set
             {
-                if(this.isVertialEnable == value)
+                if(this.isVerticalEnable == value)
                 {
                     return;
                 }
 
-                this.isVertialEnable = value;
+                this.isVerticalEnable = value;
                 this.OnIsVerticalEnableChanged();
-                this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(this.IsVeritalEnable)));
+                this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(this.IsVerticalEnable)));
             }
         }
 
         private void OnIsVerticalEnableChanged()
         {
-            Chart?.SetValueCursorVisiable(IsVeritalEnable);
+            Chart?.SetValueCursorVisible(IsVerticalEnable);
         }
         #endregion
 
@@ -420,7 +420,7 @@ namespace CyleMex.Blackbox.ViewModel
 
         private void OnIsHorizontalEnableChanged()
         {
-            Chart?.SetTimeCursorVisiable(IsHorizontalEnable);
+            Chart?.SetTimeCursorVisible(IsHorizontalEnable);
         }
         #endregion
 
@@ -447,25 +447,25 @@ namespace CyleMex.Blackbox.ViewModel
         }
         #endregion
 
-        #region DependentFrequence property
+        #region DependentFrequency property
 
-        private double dependentFrequence;
+        private double dependentFrequency;
 
         /// <summary>
-        /// Gets or sets value of show frequence between value or time cursor.
+        /// Gets or sets value of show frequency between value or time cursor.
         /// </summary>
-        public double DependentFrequence
+        public double DependentFrequency
         {
-            get { return this.dependentFrequence; }
+            get { return this.dependentFrequency; }
             set
             {
-                if(this.dependentFrequence == value)
+                if(this.dependentFrequency == value)
                 {
                     return;
                 }
 
-                this.dependentFrequence = value;
-                this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(this.DependentFrequence)));
+                this.dependentFrequency = value;
+                this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(this.DependentFrequency)));
             }
         }
         #endregion

@@ -38,9 +38,9 @@ namespace CyleMex.Blackbox.ViewModel
         public int ErrorCode { get; set; }
 
         /// <summary>
-        /// ErrorCodeVisiable
+        /// ErrorCodeVisible
         /// </summary>
-        public bool ErrorCodeVisiable { get; set; }
+        public bool ErrorCodeVisible { get; set; }
 
         public int TriggerPosition { get; set; }
 
@@ -49,7 +49,7 @@ namespace CyleMex.Blackbox.ViewModel
         public string DataCoverModeText { get; set; }
         public string TriggerModeText { get; set; }
         public string ErrorCodeText { get; set; }
-        public string TriggerPositonText { get; set; }
+        public string TriggerPositionText { get; set; }
 
         public SampleConditionViewModel()
         {
@@ -63,7 +63,7 @@ namespace CyleMex.Blackbox.ViewModel
             int errorCode,
             string dataCoverModeRemark,
             string triggerModeRemark,
-            bool errorCodeVisiable,
+            bool errorCodeVisible,
             int triggerPosition)
         {
             if (parent == null)
@@ -79,7 +79,7 @@ namespace CyleMex.Blackbox.ViewModel
             ErrorCode = errorCode;
             DataCoverModeRemark = dataCoverModeRemark;
             TriggerModeRemark = triggerModeRemark;
-            ErrorCodeVisiable = errorCodeVisiable;
+            ErrorCodeVisible = errorCodeVisible;
             TriggerPosition = triggerPosition;
 
             // resource
@@ -87,7 +87,7 @@ namespace CyleMex.Blackbox.ViewModel
             DataCoverModeText = CyleMex.Resource.StringResource.DataCoverModeText;
             TriggerModeText = CyleMex.Resource.StringResource.TriggerModeText;
             ErrorCodeText = CyleMex.Resource.StringResource.ErrorCodeText;
-            TriggerPositonText = CyleMex.Resource.StringResource.TriggerPositionText;
+            TriggerPositionText = CyleMex.Resource.StringResource.TriggerPositionText;
         }
 
         protected virtual void OnTriggerModeChanged()
@@ -96,10 +96,10 @@ namespace CyleMex.Blackbox.ViewModel
                 return;
 
             // 指定Bitで始動の場合、トリガー条件を表示
-            parent.TriggerCondition.Visiable = TriggerMode == 3;
+            parent.TriggerCondition.Visible = TriggerMode == 3;
 
             // ドライバ供給CHでErrorCodeを表示
-            ErrorCodeVisiable = TriggerMode == 2;
+            ErrorCodeVisible = TriggerMode == 2;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

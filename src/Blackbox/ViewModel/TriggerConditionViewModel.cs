@@ -12,7 +12,7 @@ namespace CyleMex.Blackbox.ViewModel
         public int Edge { get; set; }
         public string EdgeText { get; set; }
         public string EdgeRemark { get; set; }
-        public bool Visiable { get; set; }
+        public bool Visible { get; set; }
 
         // resource
         public string TriggerSourceText { get; set; }
@@ -27,7 +27,7 @@ namespace CyleMex.Blackbox.ViewModel
             int source,
             int level,
             int edge,
-            bool visiable,
+            bool visible,
             string sourceRemark,
             string edgeRemark)
         {
@@ -35,10 +35,10 @@ namespace CyleMex.Blackbox.ViewModel
             Level = level;
             Edge = edge;
 
-            // disable visiable changed
+            // disable visible changed
             // see OnTriggerModeChanged()
-            Visiable = true;
-            Visiable = visiable;
+            Visible = true;
+            Visible = visible;
 
             SourceRemark = sourceRemark;
             EdgeRemark = edgeRemark;

@@ -40,7 +40,7 @@ namespace CyleMex.Controls.Chart
         private bool isScrollHang = false;
         private bool pointTrace = false;
         private bool valueTrace = false;
-        private bool legendVisiable = false;
+        private bool legendVisible = false;
         private SortedDictionary<int, LegendItem> legends = new SortedDictionary<int, LegendItem>();
         private const int TimeLegendIndex = int.MinValue;
         private const int DigitalLegendIndexOffset = 1000;
@@ -67,10 +67,10 @@ namespace CyleMex.Controls.Chart
         private MouseClickCursorAdorner digitalClickAdorner = null;
 
         private int selectedChannelIndex = 0;
-        private Dictionary<int, bool> historyVisiable = new Dictionary<int, bool>();
+        private Dictionary<int, bool> historyVisible = new Dictionary<int, bool>();
         private ObservableCollection<TagItem> tags = new ObservableCollection<TagItem>();
         private Dictionary<int, string> channelGroups = new Dictionary<int, string>();
-        private bool digitalChartVisiable = true;
+        private bool digitalChartVisible = true;
 
         public ChartControl()
         {
@@ -231,11 +231,11 @@ namespace CyleMex.Controls.Chart
             }
         }
 
-        public void SetAnalogVisiable(int index, bool visiable)
+        public void SetAnalogVisible(int index, bool visible)
         {
             if (analogChannels.ContainsKey(index))
             {
-                analogChannels[index].Visiable = visiable;
+                analogChannels[index].Visible = visible;
             }
         }
 
@@ -255,11 +255,11 @@ namespace CyleMex.Controls.Chart
             }
         }
 
-        public void SetDigitalVisiable(int index, bool visiable)
+        public void SetDigitalVisible(int index, bool visible)
         {
             if (digitalChannels.ContainsKey(index))
             {
-                digitalChannels[index].Visiable = visiable;
+                digitalChannels[index].Visible = visible;
             }
         }
 
@@ -377,7 +377,7 @@ namespace CyleMex.Controls.Chart
                             double pointPositionMax;
                             double pointPositionMin2;
 
-                            CaculateAreaSize(analogChannels.Values, divHeight, pointRange, divWidth, valuePositionRange, pointPositionRange, out valuePositionMax2, out valuePositionMin, out pointPositionMax, out pointPositionMin2);
+                            CalculateAreaSize(analogChannels.Values, divHeight, pointRange, divWidth, valuePositionRange, pointPositionRange, out valuePositionMax2, out valuePositionMin, out pointPositionMax, out pointPositionMin2);
 
                             if (pointPositionMin2 + locationX + pointPositionRange > pointPositionMax)
                             {
@@ -433,8 +433,8 @@ namespace CyleMex.Controls.Chart
             chartAxisX.Refresh(pointPositionMin, pointRange * timeInterval, divWidth, Brushes.Black);
             chartAnalog.SetPointProperty(pointPositionMin, pointRange, divWidth);
             chartAnalog.SetValueProperty(valuePositionMax, divHeight);
-            chartAnalog.Refresh(analogChannels.Values, historyVisiable);
-            if (!digitalChartVisiable)
+            chartAnalog.Refresh(analogChannels.Values, historyVisible);
+            if (!digitalChartVisible)
             {
                 return;
             }
@@ -448,7 +448,7 @@ namespace CyleMex.Controls.Chart
 
             chartDigital.SetPointProperty(pointPositionMin, pointRange, divWidth);
             chartDigital.SetValueProperty(valuePositionMax, divHeight);
-            chartDigital.Refresh(digitalChannels.Values, historyVisiable);
+            chartDigital.Refresh(digitalChannels.Values, historyVisible);
         }
 
         private void RefreshZoom(out double pointPositionMin, out double valuePositionMax)
@@ -456,7 +456,7 @@ namespace CyleMex.Controls.Chart
             double valuePositionRange = chartAnalog.ActualHeight - 1;
             double pointPositionRange = chartAnalog.ActualWidth;
             double valuePositionMax2, valuePositionMin, pointPositionMax, pointPositionMin2;
-            CaculateAreaSize(analogChannels.Values, divHeight, pointRange, divWidth, valuePositionRange, pointPositionRange, out valuePositionMax2, out valuePositionMin, out pointPositionMax, out pointPositionMin2);
+            CalculateAreaSize(analogChannels.Values, divHeight, pointRange, divWidth, valuePositionRange, pointPositionRange, out valuePositionMax2, out valuePositionMin, out pointPositionMax, out pointPositionMin2);
 
             locationX = (zoomStartPoint / pointRange) * divWidth;
             if (locationX + pointPositionRange > pointPositionMax)
@@ -498,7 +498,7 @@ namespace CyleMex.Controls.Chart
             double valuePositionRange = chartAnalog.ActualHeight - 1;
             double pointPositionRange = chartAnalog.ActualWidth;
             double valuePositionMax2, valuePositionMin, pointPositionMax, pointPositionMin2;
-            CaculateAreaSize(analogChannels.Values, divHeight, pointRange, divWidth, valuePositionRange, pointPositionRange, out valuePositionMax2, out valuePositionMin, out pointPositionMax, out pointPositionMin2);
+            CalculateAreaSize(analogChannels.Values, divHeight, pointRange, divWidth, valuePositionRange, pointPositionRange, out valuePositionMax2, out valuePositionMin, out pointPositionMax, out pointPositionMin2);
 
             if (pointTrace || pointPositionMin2 + locationX + pointPositionRange > pointPositionMax)
             {
@@ -550,7 +550,7 @@ namespace CyleMex.Controls.Chart
             {
                 channel.Clear();
             }
-            historyVisiable.Clear();
+            historyVisible.Clear();
             ClearZoomHistory();
         }
 
@@ -597,7 +597,7 @@ namespace CyleMex.Controls.Chart
             return divHeight;
         }
 
-        public void SetDivWidht(int width)
+        public void SetDivWidth(int width)
         {
             divWidth = width;
         }
@@ -658,13 +658,13 @@ namespace CyleMex.Controls.Chart
             {
                 clickAdorner.T1 = tempValue;
                 digitalClickAdorner.T1 = tempValue;
-                clickAdorner.T1Visiable = true;
-                digitalClickAdorner.T1Visiable = true;
+                clickAdorner.T1Visible = true;
+                digitalClickAdorner.T1Visible = true;
             }
             else
             {
-                clickAdorner.T1Visiable = false;
-                digitalClickAdorner.T1Visiable = false;
+                clickAdorner.T1Visible = false;
+                digitalClickAdorner.T1Visible = false;
             }
 
             if (canRaiseEvent)
@@ -685,13 +685,13 @@ namespace CyleMex.Controls.Chart
             {
                 clickAdorner.T2 = tempValue;
                 digitalClickAdorner.T2 = tempValue;
-                clickAdorner.T2Visiable = true;
-                digitalClickAdorner.T2Visiable = true;
+                clickAdorner.T2Visible = true;
+                digitalClickAdorner.T2Visible = true;
             }
             else
             {
-                clickAdorner.T2Visiable = false;
-                digitalClickAdorner.T2Visiable = false;
+                clickAdorner.T2Visible = false;
+                digitalClickAdorner.T2Visible = false;
             }
             if (canRaiseEvent)
                 CursorChanged?.Invoke(this, EventArgs.Empty);
@@ -741,15 +741,15 @@ namespace CyleMex.Controls.Chart
             return clickAdorner.T2Brush;
         }
 
-        public void SetTimeCursorVisiable(bool value)
+        public void SetTimeCursorVisible(bool value)
         {
-            clickAdorner.TVisiable = value;
-            digitalClickAdorner.TVisiable = value;
+            clickAdorner.TVisible = value;
+            digitalClickAdorner.TVisible = value;
         }
 
-        public bool GetTimeCursorVisiable()
+        public bool GetTimeCursorVisible()
         {
-            return clickAdorner.TVisiable;
+            return clickAdorner.TVisible;
         }
 
         public void SetV1(double value, bool canRaiseEvent = true)
@@ -759,11 +759,11 @@ namespace CyleMex.Controls.Chart
             if (tempValue > 0 && tempValue < chartAnalog.ActualHeight)
             {
                 clickAdorner.V1 = tempValue;
-                clickAdorner.V1Visiable = true;
+                clickAdorner.V1Visible = true;
             }
             else
             {
-                clickAdorner.V1Visiable = false;
+                clickAdorner.V1Visible = false;
             }
             if (canRaiseEvent)
                 CursorChanged?.Invoke(this, EventArgs.Empty);
@@ -781,11 +781,11 @@ namespace CyleMex.Controls.Chart
             if (tempValue > 0 && tempValue < chartAnalog.ActualHeight)
             {
                 clickAdorner.V2 = tempValue;
-                clickAdorner.V2Visiable = true;
+                clickAdorner.V2Visible = true;
             }
             else
             {
-                clickAdorner.V2Visiable = false;
+                clickAdorner.V2Visible = false;
             }
 
             if (canRaiseEvent)
@@ -827,14 +827,14 @@ namespace CyleMex.Controls.Chart
             return clickAdorner.V2Brush;
         }
 
-        public void SetValueCursorVisiable(bool value)
+        public void SetValueCursorVisible(bool value)
         {
-            clickAdorner.VVisiable = value;
+            clickAdorner.VVisible = value;
         }
 
-        public bool GetValueCursorVisiable()
+        public bool GetValueCursorVisible()
         {
-            return clickAdorner.VVisiable;
+            return clickAdorner.VVisible;
         }
 
         public double GetT1Value()
@@ -909,20 +909,20 @@ namespace CyleMex.Controls.Chart
             return size;
         }
 
-        public void SetHistoryVisiable(int historyIndex, bool visiable)
+        public void SetHistoryVisible(int historyIndex, bool visible)
         {
-            historyVisiable[historyIndex] = visiable;
+            historyVisible[historyIndex] = visible;
         }
 
-        public void RemoveHistoryVisiable(int index)
+        public void RemoveHistoryVisible(int index)
         {
-            if (historyVisiable.ContainsKey(index))
+            if (historyVisible.ContainsKey(index))
             {
-                for (int i = index; i < historyVisiable.Count - 1; i++)
+                for (int i = index; i < historyVisible.Count - 1; i++)
                 {
-                    historyVisiable[i] = historyVisiable[i + 1];
+                    historyVisible[i] = historyVisible[i + 1];
                 }
-                historyVisiable.Remove(historyVisiable.Count - 1);
+                historyVisible.Remove(historyVisible.Count - 1);
             }
         }
 
@@ -956,11 +956,11 @@ namespace CyleMex.Controls.Chart
             return new ReadOnlyDictionary<int, ChartChannel>(analogChannels);
         }
 
-        public ChartChannel GetAnalogChannel(int channleIndex)
+        public ChartChannel GetAnalogChannel(int channelIndex)
         {
-            if (analogChannels.ContainsKey(channleIndex))
+            if (analogChannels.ContainsKey(channelIndex))
             {
-                return analogChannels[channleIndex];
+                return analogChannels[channelIndex];
             }
             return null;
         }
@@ -1022,11 +1022,11 @@ namespace CyleMex.Controls.Chart
             pointRange = Math.Ceiling(pointRange * tempRate);
         }
 
-        public void SetLegendVisiable(bool visiable)
+        public void SetLegendVisible(bool visible)
         {
-            legendVisiable = visiable;
+            legendVisible = visible;
 
-            if (visiable)
+            if (visible)
             {
                 AdornerLayer layer = AdornerLayer.GetAdornerLayer(chartAnalog);
 
@@ -1041,7 +1041,7 @@ namespace CyleMex.Controls.Chart
 
                 layer = AdornerLayer.GetAdornerLayer(chartDigital);
                 digitalTraceAdorner = new MouseTraceCursorAdorner(chartDigital);
-                digitalTraceAdorner.SetItemVisialble(false);
+                digitalTraceAdorner.SetItemVisible(false);
                 if (layer != null)
                 {
                     layer.Add(digitalTraceAdorner);
@@ -1066,9 +1066,9 @@ namespace CyleMex.Controls.Chart
             }
         }
 
-        public bool GetLegendVisiable()
+        public bool GetLegendVisible()
         {
-            return legendVisiable;
+            return legendVisible;
         }
 
         public void AddLegend(int index, string axis, string name, bool isAnalog = true, bool isHex = false)
@@ -1165,11 +1165,11 @@ namespace CyleMex.Controls.Chart
             return selectedChannelIndex;
         }
 
-        public void SetDigitalChartVisiable(bool visiable)
+        public void SetDigitalChartVisible(bool visible)
         {
-            digitalChartVisiable = visiable;
+            digitalChartVisible = visible;
 
-            if (visiable)
+            if (visible)
             {
                 chartHost.RowDefinitions[1].Height = new GridLength(120);
                 chartHost.UpdateLayout();
@@ -1214,13 +1214,13 @@ namespace CyleMex.Controls.Chart
             double x = GetX(point.X);
             foreach (ChartChannel channel in analogChannels.Values)
             {
-                if (!channel.Visiable)
+                if (!channel.Visible)
                 {
                     continue;
                 }
                 for (int i = 0; i < channel.HistoryCount; i++)
                 {
-                    if (historyVisiable[i])
+                    if (historyVisible[i])
                     {
                         List<int> history = channel.GetHistory(i);
                         double value = 0;
@@ -1371,7 +1371,7 @@ namespace CyleMex.Controls.Chart
 
         private void MoveLegend(Point point)
         {
-            if (!legendVisiable)
+            if (!legendVisible)
             {
                 return;
             }
@@ -1394,7 +1394,7 @@ namespace CyleMex.Controls.Chart
             digitalTraceAdorner.CurrentPosition = point;
 
             int historyIndex = 0;
-            foreach (KeyValuePair<int, bool> item in historyVisiable)
+            foreach (KeyValuePair<int, bool> item in historyVisible)
             {
                 if (item.Value)
                 {
@@ -1440,7 +1440,7 @@ namespace CyleMex.Controls.Chart
                 if (legends.ContainsKey(channel.Index + DigitalLegendIndexOffset))
                 {
                     LegendItem item = legends[channel.Index + DigitalLegendIndexOffset];
-                    item.Visibility = digitalChartVisiable ? Visibility.Visible : Visibility.Collapsed;
+                    item.Visibility = digitalChartVisible ? Visibility.Visible : Visibility.Collapsed;
                     List<int> history = channel.GetHistory(historyIndex);
                     if (history.Count > pointPosition)
                     {
@@ -1464,7 +1464,7 @@ namespace CyleMex.Controls.Chart
             {
                 if (Keyboard.IsKeyDown(Key.LeftCtrl))
                 {
-                    if (!clickAdorner.VVisiable)
+                    if (!clickAdorner.VVisible)
                     {
                         return;
                     }
@@ -1472,7 +1472,7 @@ namespace CyleMex.Controls.Chart
                 }
                 else
                 {
-                    if (!clickAdorner.TVisiable)
+                    if (!clickAdorner.TVisible)
                     {
                         return;
                     }
@@ -1495,7 +1495,7 @@ namespace CyleMex.Controls.Chart
             {
                 if (Keyboard.IsKeyDown(Key.LeftCtrl))
                 {
-                    if (!clickAdorner.VVisiable)
+                    if (!clickAdorner.VVisible)
                     {
                         return;
                     }
@@ -1503,7 +1503,7 @@ namespace CyleMex.Controls.Chart
                 }
                 else
                 {
-                    if (!clickAdorner.TVisiable)
+                    if (!clickAdorner.TVisible)
                     {
                         return;
                     }
@@ -1623,33 +1623,33 @@ namespace CyleMex.Controls.Chart
             if (!(isScrollHang || zoomActive))
             {
                 locationX = e.NewValue;
-                if (clickAdorner.TVisiable)
+                if (clickAdorner.TVisible)
                 {
                     double curT1 = t1 - locationX;
                     if (curT1 > 0 && curT1 < chartAnalog.ActualWidth)
                     {
                         clickAdorner.T1 = curT1;
                         digitalClickAdorner.T1 = curT1;
-                        clickAdorner.T1Visiable = true;
-                        digitalClickAdorner.T1Visiable = true;
+                        clickAdorner.T1Visible = true;
+                        digitalClickAdorner.T1Visible = true;
                     }
                     else
                     {
-                        clickAdorner.T1Visiable = false;
-                        digitalClickAdorner.T1Visiable = false;
+                        clickAdorner.T1Visible = false;
+                        digitalClickAdorner.T1Visible = false;
                     }
                     double curT2 = t2 - locationX;
                     if (curT2 > 0 && curT2 < chartAnalog.ActualWidth)
                     {
                         clickAdorner.T2 = curT2;
                         digitalClickAdorner.T2 = curT2;
-                        clickAdorner.T2Visiable = true;
-                        digitalClickAdorner.T2Visiable = true;
+                        clickAdorner.T2Visible = true;
+                        digitalClickAdorner.T2Visible = true;
                     }
                     else
                     {
-                        clickAdorner.T2Visiable = false;
-                        digitalClickAdorner.T2Visiable = false;
+                        clickAdorner.T2Visible = false;
+                        digitalClickAdorner.T2Visible = false;
                     }
                 }
                 Refresh(ChartRefreshOperation.LocationXChanged);
@@ -1661,27 +1661,27 @@ namespace CyleMex.Controls.Chart
             if (!(isScrollHang || zoomActive))
             {
                 locationY = e.NewValue;
-                if (clickAdorner.VVisiable)
+                if (clickAdorner.VVisible)
                 {
                     double curV1 = lastAreaYMax - locationY - v1;
                     if (curV1 > 0 && curV1 < chartAnalog.ActualHeight)
                     {
                         clickAdorner.V1 = curV1;
-                        clickAdorner.V1Visiable = true;
+                        clickAdorner.V1Visible = true;
                     }
                     else
                     {
-                        clickAdorner.V1Visiable = false;
+                        clickAdorner.V1Visible = false;
                     }
                     double curV2 = lastAreaYMax - locationY - v2;
                     if (curV2 > 0 && curV2 < chartAnalog.ActualHeight)
                     {
                         clickAdorner.V2 = curV2;
-                        clickAdorner.V2Visiable = true;
+                        clickAdorner.V2Visible = true;
                     }
                     else
                     {
-                        clickAdorner.V2Visiable = false;
+                        clickAdorner.V2Visible = false;
                     }
                 }
                 Refresh(ChartRefreshOperation.LocationYChanged);
@@ -1748,7 +1748,7 @@ namespace CyleMex.Controls.Chart
             double valueMax = double.MinValue;
             for (int index = 0; index < channel.HistoryCount; index++)
             {
-                if (historyVisiable[index])
+                if (historyVisible[index])
                 {
                     if (channel.IsHex)
                     {
@@ -1826,7 +1826,7 @@ namespace CyleMex.Controls.Chart
             pointPositionMax = maxCount * divWidth / pointRange;
         }
 
-        private void CaculateAreaSize(IEnumerable<ChartChannel> channels, double divHeight, double pointRange, double divWidth, double valuePositionRange, double pointPositionRange, out double valuePositionMax, out double valuePositionMin, out double pointPositionMax, out double pointPositionMin)
+        private void CalculateAreaSize(IEnumerable<ChartChannel> channels, double divHeight, double pointRange, double divWidth, double valuePositionRange, double pointPositionRange, out double valuePositionMax, out double valuePositionMin, out double pointPositionMax, out double pointPositionMin)
         {
             GetValuePositionRange(channels, divHeight, out valuePositionMax, out valuePositionMin);
             GetPointPositionRange(channels, pointRange, divWidth, out pointPositionMax, out pointPositionMin);

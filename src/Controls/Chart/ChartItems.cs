@@ -106,24 +106,24 @@ namespace CyleMex.Controls.Chart
     {
         public static readonly DependencyProperty T1Property        = DependencyProperty.Register("T1"       , typeof(double), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(0d,        FrameworkPropertyMetadataOptions.AffectsRender));
         public static readonly DependencyProperty T1BrushProperty   = DependencyProperty.Register("T1Brush"  , typeof(Brush) , typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(Brushes.DeepPink, FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty T1ThichnessProperty = DependencyProperty.Register("T1Thichness", typeof(double), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(1d,        FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty T1ThicknessProperty = DependencyProperty.Register("T1Thickness", typeof(double), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(1d,        FrameworkPropertyMetadataOptions.AffectsRender));
         public static readonly DependencyProperty T2Property        = DependencyProperty.Register("T2"       , typeof(double), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(0d,        FrameworkPropertyMetadataOptions.AffectsRender));
         public static readonly DependencyProperty T2BrushProperty   = DependencyProperty.Register("T2Brush"  , typeof(Brush) , typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(Brushes.Purple, FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty T2ThichnessProperty = DependencyProperty.Register("T2Thichness", typeof(double), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(1d,        FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty TVisiableProperty = DependencyProperty.Register("TVisiable", typeof(bool), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty T2ThicknessProperty = DependencyProperty.Register("T2Thickness", typeof(double), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(1d,        FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty TVisibleProperty = DependencyProperty.Register("TVisible", typeof(bool), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsRender));
 
         public static readonly DependencyProperty V1Property        = DependencyProperty.Register("V1"       , typeof(double), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(0d       , FrameworkPropertyMetadataOptions.AffectsRender));
         public static readonly DependencyProperty V1BrushProperty   = DependencyProperty.Register("V1Brush"  , typeof(Brush ) , typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(Brushes.Red  , FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty V1ThichnessProperty = DependencyProperty.Register("V1Thichness", typeof(double), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(1d       , FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty V1ThicknessProperty = DependencyProperty.Register("V1Thickness", typeof(double), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(1d       , FrameworkPropertyMetadataOptions.AffectsRender));
         public static readonly DependencyProperty V2Property        = DependencyProperty.Register("V2"       , typeof(double), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(0d       , FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty V2ThichnessProperty = DependencyProperty.Register("V2Thichness", typeof(double), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(1d       , FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty V2ThicknessProperty = DependencyProperty.Register("V2Thickness", typeof(double), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(1d       , FrameworkPropertyMetadataOptions.AffectsRender));
         public static readonly DependencyProperty V2BrushProperty   = DependencyProperty.Register("V2Brush"  , typeof(Brush ) , typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(Brushes.Green, FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty VVisiableProperty = DependencyProperty.Register("VVisiable", typeof(bool  ) , typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(false  , FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty VVisibleProperty = DependencyProperty.Register("VVisible", typeof(bool  ) , typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(false  , FrameworkPropertyMetadataOptions.AffectsRender));
 
-        public static readonly DependencyProperty T1VisiableProperty = DependencyProperty.Register("T1Visiable", typeof(bool), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(true  , FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty T2VisiableProperty = DependencyProperty.Register("T2Visiable", typeof(bool), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(true  , FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty V1VisiableProperty = DependencyProperty.Register("V1Visiable", typeof(bool), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(true  , FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty V2VisiableProperty = DependencyProperty.Register("V2Visiable", typeof(bool), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(true  , FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty T1VisibleProperty = DependencyProperty.Register("T1Visible", typeof(bool), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(true  , FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty T2VisibleProperty = DependencyProperty.Register("T2Visible", typeof(bool), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(true  , FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty V1VisibleProperty = DependencyProperty.Register("V1Visible", typeof(bool), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(true  , FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty V2VisibleProperty = DependencyProperty.Register("V2Visible", typeof(bool), typeof(MouseClickCursorAdorner), new FrameworkPropertyMetadata(true  , FrameworkPropertyMetadataOptions.AffectsRender));
 
         public MouseClickCursorAdorner(UIElement element) : base(element) 
         {
@@ -142,10 +142,10 @@ namespace CyleMex.Controls.Chart
         }
 
 
-        public double T1Thichness
+        public double T1Thickness
         {
-            get { return (double)GetValue(T1ThichnessProperty); }
-            set { SetValue(T1ThichnessProperty, value); }
+            get { return (double)GetValue(T1ThicknessProperty); }
+            set { SetValue(T1ThicknessProperty, value); }
         }
 
         public double T2
@@ -159,16 +159,16 @@ namespace CyleMex.Controls.Chart
             set { SetValue(T2BrushProperty, value); }
         }
 
-        public double T2Thichness
+        public double T2Thickness
         {
-            get { return (double)GetValue(T2ThichnessProperty); }
-            set { SetValue(T2ThichnessProperty, value); }
+            get { return (double)GetValue(T2ThicknessProperty); }
+            set { SetValue(T2ThicknessProperty, value); }
         }
 
-        public bool TVisiable
+        public bool TVisible
         {
-            get { return (bool)GetValue(TVisiableProperty); }
-            set { SetValue(TVisiableProperty, value); }
+            get { return (bool)GetValue(TVisibleProperty); }
+            set { SetValue(TVisibleProperty, value); }
         }
 
 
@@ -183,20 +183,20 @@ namespace CyleMex.Controls.Chart
             set { SetValue(V1BrushProperty, value); }
         }
 
-        public double V1Thichness
+        public double V1Thickness
         {
-            get { return (double)GetValue(V1ThichnessProperty); }
-            set { SetValue(V1ThichnessProperty, value); }
+            get { return (double)GetValue(V1ThicknessProperty); }
+            set { SetValue(V1ThicknessProperty, value); }
         }
         public double V2
         {
             get { return (double)GetValue(V2Property); }
             set { SetValue(V2Property, value); }
         }
-        public double V2Thichness
+        public double V2Thickness
         {
-            get { return (double)GetValue(V2ThichnessProperty); }
-            set { SetValue(V2ThichnessProperty, value); }
+            get { return (double)GetValue(V2ThicknessProperty); }
+            set { SetValue(V2ThicknessProperty, value); }
         }
 
         public Brush V2Brush
@@ -204,69 +204,69 @@ namespace CyleMex.Controls.Chart
             get { return (Brush)GetValue(V2BrushProperty); }
             set { SetValue(V2BrushProperty, value); }
         }
-        public bool VVisiable
+        public bool VVisible
         {
-            get { return (bool)GetValue(VVisiableProperty); }
-            set { SetValue(VVisiableProperty, value); }
+            get { return (bool)GetValue(VVisibleProperty); }
+            set { SetValue(VVisibleProperty, value); }
         }
 
-        public bool T1Visiable
+        public bool T1Visible
         {
-            get { return (bool)GetValue(T1VisiableProperty); }
-            set { SetValue(T1VisiableProperty, value); }
+            get { return (bool)GetValue(T1VisibleProperty); }
+            set { SetValue(T1VisibleProperty, value); }
         }
-        public bool T2Visiable
+        public bool T2Visible
         {
-            get { return (bool)GetValue(T2VisiableProperty); }
-            set { SetValue(T2VisiableProperty, value); }
+            get { return (bool)GetValue(T2VisibleProperty); }
+            set { SetValue(T2VisibleProperty, value); }
         }
-        public bool V1Visiable
+        public bool V1Visible
         {
-            get { return (bool)GetValue(V1VisiableProperty); }
-            set { SetValue(V1VisiableProperty, value); }
+            get { return (bool)GetValue(V1VisibleProperty); }
+            set { SetValue(V1VisibleProperty, value); }
         }
 
-        public bool V2Visiable
+        public bool V2Visible
         {
-            get { return (bool)GetValue(V2VisiableProperty); }
-            set { SetValue(V2VisiableProperty, value); }
+            get { return (bool)GetValue(V2VisibleProperty); }
+            set { SetValue(V2VisibleProperty, value); }
         }
 
         protected override void OnRender(DrawingContext drawingContext)
         {
-            if (TVisiable)
+            if (TVisible)
             {
-                if (T1Visiable)
+                if (T1Visible)
                 {
-                    Pen p1 = new Pen(T1Brush, T1Thichness);
+                    Pen p1 = new Pen(T1Brush, T1Thickness);
                     p1.DashStyle = new DashStyle();
                     p1.DashStyle.Dashes = new DoubleCollection() { 5, 2 };
                     p1.DashCap = PenLineCap.Flat;
                     drawingContext.DrawLine(p1, new Point(T1, 0), new Point(T1, ActualHeight));
                 }
 
-                if (T2Visiable)
+                if (T2Visible)
                 {
-                    Pen p2 = new Pen(T2Brush, T2Thichness);
+                    Pen p2 = new Pen(T2Brush, T2Thickness);
                     p2.DashStyle = new DashStyle();
                     p2.DashStyle.Dashes = new DoubleCollection() { 5, 2 };
                     p2.DashCap = PenLineCap.Flat;
                     drawingContext.DrawLine(p2, new Point(T2, 0), new Point(T2, ActualHeight));
                 }
             }
-            if (VVisiable)
+            if (VVisible)
             {
-                if (V1Visiable)
+                if (V1Visible)
                 {
-                    Pen p1 = new Pen(V1Brush, V1Thichness);
+                    Pen p1 = new Pen(V1Brush, V1Thickness);
                     p1.DashStyle = new DashStyle();
                     p1.DashStyle.Dashes = new DoubleCollection() { 5, 2 };
                     p1.DashCap = PenLineCap.Flat;
                     drawingContext.DrawLine(p1, new Point(0, V1), new Point(ActualWidth, V1));
                 }
-                if (V2Visiable)
+                if (V2Visible)
                 {
-                    Pen p2 = new Pen(V2Brush, V2Thichness);
+                    Pen p2 = new Pen(V2Brush, V2Thickness);
                     p2.DashStyle = new DashStyle();
                     p2.DashStyle.Dashes = new DoubleCollection() { 5, 2 };
                     p2.DashCap = PenLineCap.Flat;
@@ -325,9 +325,9 @@ namespace CyleMex.Controls.Chart
             items.ItemsSource = collection;
         }
 
-        public void SetItemVisialble(bool visiable)
+        public void SetItemVisible(bool visible)
         {
-            items.Visibility = visiable ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            items.Visibility = visible ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
         }
 
         protected override Size ArrangeOverride(Size finalSize)

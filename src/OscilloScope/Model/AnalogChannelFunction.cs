@@ -8,13 +8,13 @@ namespace CyleMex.OscilloScope.Model
         {
         }
 
-        public AnalogChannelFunction(ushort number, string name, string showClass, FunctionType funtionType, int scale = 0)
+        public AnalogChannelFunction(ushort number, string name, string showClass, FunctionType functionType, int scale = 0)
         {
             Number = number;
             Name = name;
             FullName = name;
             ShowClass = showClass;
-            FuntionType = funtionType;
+            FunctionType = functionType;
             Scale = scale;
         }
 
@@ -24,7 +24,7 @@ namespace CyleMex.OscilloScope.Model
         public string Name { get; set; }
         public string FullName { get; set; }
         public string ShowClass { get; set; }
-        public FunctionType FuntionType { get; set; }
+        public FunctionType FunctionType { get; set; }
         public int Scale { get; set; }
         public bool IsHex { get; set; }
         public int GroupIndex { get; set; }

@@ -23,19 +23,19 @@ namespace CyleMex.OscilloScope.Model
             this.ScaleText = StringResource.ScaleText;
             this.OffsetText = StringResource.OffsetText;
 
-            this.IsPredefineFunctionsVisiable = true;
+            this.IsPredefineFunctionsVisible = true;
             groupIndex = -1;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// Gets or sets the axises.
+        /// Gets or sets the axes.
         /// </summary>
         /// <value>
-        /// The axises.
+        /// The axes.
         /// </value>
-        public ObservableCollection<AxisViewModel> Axises { get; set; }
+        public ObservableCollection<AxisViewModel> Axes { get; set; }
 
         /// <summary>
         /// Gets or sets the channel function model
@@ -93,12 +93,12 @@ namespace CyleMex.OscilloScope.Model
         {
             get
             {
-                if (this.SelectedAxisIndex < 0 || this.SelectedAxisIndex >= this.Axises.Count)
+                if (this.SelectedAxisIndex < 0 || this.SelectedAxisIndex >= this.Axes.Count)
                 {
                     return -1;
                 }
 
-                return this.Axises[this.SelectedAxisIndex].Axis;
+                return this.Axes[this.SelectedAxisIndex].Axis;
             }
         }
 
@@ -110,7 +110,7 @@ namespace CyleMex.OscilloScope.Model
         /// <value>
         /// The available ranges.
         /// </value>
-        public ObservableCollection<double> AvaliableRanges { get; set; }
+        public ObservableCollection<double> AvailableRanges { get; set; }
 
         /// <summary>
         /// Gets or sets the range.
@@ -139,7 +139,7 @@ namespace CyleMex.OscilloScope.Model
         [OnChangedMethod(nameof(OnShowTickChanged))]
         public bool EnableShowTick { get; set; } = false;
 
-        public bool IsPredefineFunctionsVisiable { get; set; }
+        public bool IsPredefineFunctionsVisible { get; set; }
 
         public bool IsCustomChannel { get; set; }
 
@@ -209,7 +209,7 @@ namespace CyleMex.OscilloScope.Model
 
         private void OnIsSelectedChanged()
         {
-            this.parent.Chart.SetAnalogVisiable(this.Index, this.IsSelected);
+            this.parent.Chart.SetAnalogVisible(this.Index, this.IsSelected);
 
             if (!this.parent.IsRunning)
             {
@@ -234,7 +234,7 @@ namespace CyleMex.OscilloScope.Model
             this.parent.Chart.SetAnalogScale(this.Index, this.SelectedChannelFunction.Scale);
             this.parent.IsSampleConditionChanged = true;
 
-            this.parent.ScopeService.SetChannle(this.Index - 1, this.SelectedChannelFunction.Number, this.Is32Bit, this.CurrentAxis - 1);
+            this.parent.ScopeService.SetChannel(this.Index - 1, this.SelectedChannelFunction.Number, this.Is32Bit, this.CurrentAxis - 1);
 
             if (!this.parent.IsRunning)
             {
@@ -309,7 +309,7 @@ namespace CyleMex.OscilloScope.Model
 
         private void OnIsCustomChannelChanged()
         {
-            this.IsPredefineFunctionsVisiable = !this.IsCustomChannel;
+            this.IsPredefineFunctionsVisible = !this.IsCustomChannel;
 
             if (this.IsCustomChannel)
             {

@@ -29,7 +29,7 @@ namespace CyleMex.OscilloScope.Model
                 return new DigitalStatisticsViewModel { Index = c.Index, Axis = c.CurrentAxis, Name = c.SelectedChannelFunction?.Name, Brush = MainViewModel.StringToBrush(c.Color), T1 = span.T1, T2 = span.T2 };
             }));
             cursor.DependentInterval = Math.Abs(chart.GetT2Value() - chart.GetT1Value());
-            cursor.DependentFrequence = 1000 / cursor.DependentInterval;
+            cursor.DependentFrequency = 1000 / cursor.DependentInterval;
         }
 
         public static void Fill(Blackbox.ViewModel.CursorStatisticsViewModel cursor, BlackboxViewModel blackbox)
@@ -52,7 +52,7 @@ namespace CyleMex.OscilloScope.Model
                 return new Blackbox.ViewModel.DigitalStatisticsViewModel { Index = c.Index, Name = c.Source?.ToString(), T1 = span.T1, T2 = span.T2 };
             }));
             cursor.DependentInterval = Math.Abs(chart.GetT2Value() - chart.GetT1Value());
-            cursor.DependentFrequence = 1000 / cursor.DependentInterval;
+            cursor.DependentFrequency = 1000 / cursor.DependentInterval;
         }
 
         private static ObservableCollection<AnalogStatisticsViewModel> GetAnalogData(ChartControl chart, int historyIndex, IEnumerable<AnalogStatisticsViewModel> rows)

@@ -15,7 +15,7 @@ namespace CyleMex.OscilloScope.Model {
             }
             this.Chart = chart;
             this.UpdateCursorProperty();
-            this.IsVeritalEnable = false;
+            this.IsVerticalEnable = false;
             this.IsHorizontalEnable = false;
             this.IsUIChanged = true;
             this.AnalogData = new ObservableCollection<AnalogStatisticsViewModel>();
@@ -96,7 +96,7 @@ namespace CyleMex.OscilloScope.Model {
                     return;
                 }
                 if(this.SetProperty(ref this._v2Position,value,"V2Position")) {
-                    this.OnV2PositoinChanged();
+                    this.OnV2PositionChanged();
                 }
             }
         }
@@ -174,15 +174,15 @@ namespace CyleMex.OscilloScope.Model {
                 }
             }
         }
-        public bool IsVeritalEnable {
+        public bool IsVerticalEnable {
             get {
-                return this._isVeritalEnable;
+                return this._isVerticalEnable;
             }
             set {
-                if(this._isVeritalEnable == value) {
+                if(this._isVerticalEnable == value) {
                     return;
                 }
-                if(this.SetProperty(ref this._isVeritalEnable,value,"IsVeritalEnable")) {
+                if(this.SetProperty(ref this._isVerticalEnable,value,"IsVerticalEnable")) {
                     this.OnIsVerticalEnableChanged();
                 }
             }
@@ -211,15 +211,15 @@ namespace CyleMex.OscilloScope.Model {
                 this.SetProperty(ref this._dependentInterval,value,"DependentInterval");
             }
         }
-        public double DependentFrequence {
+        public double DependentFrequency {
             get {
-                return this._dependentFrequence;
+                return this._dependentFrequency;
             }
             set {
-                if(this._dependentFrequence == value) {
+                if(this._dependentFrequency == value) {
                     return;
                 }
-                this.SetProperty(ref this._dependentFrequence,value,"DependentFrequence");
+                this.SetProperty(ref this._dependentFrequency,value,"DependentFrequency");
             }
         }
 
@@ -245,15 +245,15 @@ namespace CyleMex.OscilloScope.Model {
                 this.SetProperty(ref this._errorChannelIndex,value,"ErrorChannelIndex");
             }
         }
-        public bool IsINPTimeCulEnable {
+        public bool IsINPTimeCalcEnable {
             get {
-                return this._isINPTimeCulEnable;
+                return this._isINPTimeCalcEnable;
             }
             set {
-                if(this._isINPTimeCulEnable == value) {
+                if(this._isINPTimeCalcEnable == value) {
                     return;
                 }
-                this.SetProperty(ref this._isINPTimeCulEnable,value,"IsINPTimeCulEnable");
+                this.SetProperty(ref this._isINPTimeCalcEnable,value,"IsINPTimeCalcEnable");
             }
         }
         public uint INPPosition {
@@ -368,7 +368,7 @@ namespace CyleMex.OscilloScope.Model {
                 this.Chart?.SetV1(this.V1Position,true);
             }
         }
-        private void OnV2PositoinChanged() {
+        private void OnV2PositionChanged() {
             if(this.IsUIChanged) {
                 this.Chart?.SetV2(this.V2Position,true);
             }
@@ -386,21 +386,21 @@ namespace CyleMex.OscilloScope.Model {
             this.Chart?.SetV2Brush(this.V2Brush);
         }
         private void OnIsVerticalEnableChanged() {
-            this.Chart?.SetValueCursorVisiable(this.IsVeritalEnable);
+            this.Chart?.SetValueCursorVisible(this.IsVerticalEnable);
         }
         private void OnIsHorizontalEnableChanged() {
-            this.Chart?.SetTimeCursorVisiable(this.IsHorizontalEnable);
+            this.Chart?.SetTimeCursorVisible(this.IsHorizontalEnable);
         }
         public void CalculateINPTime(int t1,int t2) {
             if(t1 < 0 || t2 < 0) {
                 return;
             }
             List<int> velocityList = this.Chart.GetAnalogData(this.VelocityChannelIndex,0);
-            List<int> errolList = this.Chart.GetAnalogData(this.ErrorChannelIndex,0);
-            if(velocityList == null || errolList == null) {
+            List<int> errorList = this.Chart.GetAnalogData(this.ErrorChannelIndex,0);
+            if(velocityList == null || errorList == null) {
                 return;
             }
-            var resolution = Math.Min(velocityList.Count,errolList.Count);
+            var resolution = Math.Min(velocityList.Count,errorList.Count);
             if(t1 > resolution || t2 > resolution) {
                 return;
             }
@@ -409,7 +409,7 @@ namespace CyleMex.OscilloScope.Model {
             int[] velocityArray = new int[count];
             int[] errorArray = new int[count];
             velocityList.CopyTo(start,velocityArray,0,count);
-            errolList.CopyTo(start,errorArray,0,count);
+            errorList.CopyTo(start,errorArray,0,count);
             for(int i = 0;i < errorArray.Length;i++) {
                 errorArray[i] = Math.Abs(errorArray[i]);
             }
@@ -458,14 +458,14 @@ namespace CyleMex.OscilloScope.Model {
         private Brush _v1Brush;
         private Brush _v2Brush;
         private bool _isUIChanged;
-        private bool _isVeritalEnable;
+        private bool _isVerticalEnable;
         private bool _isHorizontalEnable;
         private double _dependentInterval;
-        private double _dependentFrequence;
+        private double _dependentFrequency;
         private int _velocityChannelIndex;
         private int _errorChannelIndex;
         private uint _iNPPosition = 20;
-        private bool _isINPTimeCulEnable;
+        private bool _isINPTimeCalcEnable;
         private double _sampleCycle;
         private double _iNPTime;
         private string _iNPMessage;

@@ -1,15 +1,15 @@
 namespace CyleMex.OscilloScope.Model {
     public class DigitalChannelFunction {
-        public DigitalChannelFunction(ushort number,string name,FunctionType funtionType) {
+        public DigitalChannelFunction(ushort number,string name,FunctionType functionType) {
             this.Number = number;
             this.Name = name;
-            this.FuntionType = funtionType;
+            this.FunctionType = functionType;
         }
         public DigitalChannelFunction() {
 
         }
         public ushort Number { get; set; }
         public string Name { get; set; }
-        public FunctionType FuntionType { get; set; }
+        public FunctionType FunctionType { get; set; }
     }
 }

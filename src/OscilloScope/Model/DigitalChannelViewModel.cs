@@ -20,18 +20,18 @@ namespace CyleMex.OscilloScope.Model {
         }
         #endregion
         #region Public Properties
-        public ObservableCollection<AxisViewModel> Axises {
+        public ObservableCollection<AxisViewModel> Axes {
             get {
-                return this._axises;
+                return this._axes;
             }
             set {
-                if(Equals(this.Axises,value)) {
+                if(Equals(this.Axes,value)) {
                     return;
                 }
-                this._axises = value;
+                this._axes = value;
                 this.OnPropertyChanged(new PropertyChangedEventArgs("CurrentAxis"));
                 this.OnPropertyChanged(new PropertyChangedEventArgs("AxisText"));
-                this.OnPropertyChanged(new PropertyChangedEventArgs("Axises"));
+                this.OnPropertyChanged(new PropertyChangedEventArgs("Axes"));
             }
         }
         public ObservableCollection<DigitalChannelFunction> ChannelFunctions {
@@ -152,10 +152,10 @@ namespace CyleMex.OscilloScope.Model {
         }
         public int CurrentAxis {
             get {
-                if(this.Axises == null || this.SelectedAxisIndex < 0 || this.SelectedAxisIndex >= this.Axises.Count) {
+                if(this.Axes == null || this.SelectedAxisIndex < 0 || this.SelectedAxisIndex >= this.Axes.Count) {
                     return -1;
                 }
-                return this.Axises[this.SelectedAxisIndex].Axis;
+                return this.Axes[this.SelectedAxisIndex].Axis;
             }
         }
         public string AxisText => $"{StringResource.AxisText} {this.CurrentAxis}";
@@ -169,7 +169,7 @@ namespace CyleMex.OscilloScope.Model {
             this.parent.ScopeService.SetChannel(this);
         }
         private void OnIsSelectedChanged() {
-            this.parent.Chart.SetDigitalVisiable(this.Index,this.IsSelected);
+            this.parent.Chart.SetDigitalVisible(this.Index,this.IsSelected);
             if(!this.parent.IsRunning) {
                 this.parent.Chart.Refresh(ChartRefreshOperation.Refresh);
             }
@@ -182,7 +182,7 @@ namespace CyleMex.OscilloScope.Model {
             if(this.CurrentAxis < 0) {
                 return;
             }
-            this.AxisChanged?.Invoke(this,this.Axises[this.SelectedAxisIndex]);
+            this.AxisChanged?.Invoke(this,this.Axes[this.SelectedAxisIndex]);
         }
         private void OnColorChanged() {
             var args = new ChannelColorChangedEventArgs(this.Index,MainViewModel.StringToBrush(this.Color),true);
@@ -194,7 +194,7 @@ namespace CyleMex.OscilloScope.Model {
         }
         #endregion
         #region Fields
-        private ObservableCollection<AxisViewModel> _axises;
+        private ObservableCollection<AxisViewModel> _axes;
         private ObservableCollection<DigitalChannelFunction> _channelFunctions;
         private bool _isSelected;
         private int _index;

@@ -17,11 +17,11 @@ namespace CyleMex.OscilloScope.Model {
             this.SupportAnalogChannelCount = 2;
             this.SupportDigitalChannelCount = 2;
             this.Support32Bit = true;
-            this.AnalogChannelFuntions.Add(new AnalogChannelFunction(1,"Channel1","CLASS",FunctionType.Standard));
-            this.AnalogChannelFuntions.Add(new AnalogChannelFunction(2,"Channel2","CLASS",FunctionType.Standard));
+            this.AnalogChannelFunctions.Add(new AnalogChannelFunction(1,"Channel1","CLASS",FunctionType.Standard));
+            this.AnalogChannelFunctions.Add(new AnalogChannelFunction(2,"Channel2","CLASS",FunctionType.Standard));
 
-            this.DigitalChannelFuntions.Add(new DigitalChannelFunction(1,"Channel1",FunctionType.Digital));
-            this.DigitalChannelFuntions.Add(new DigitalChannelFunction(2,"Channel2",FunctionType.Digital));
+            this.DigitalChannelFunctions.Add(new DigitalChannelFunction(1,"Channel1",FunctionType.Digital));
+            this.DigitalChannelFunctions.Add(new DigitalChannelFunction(2,"Channel2",FunctionType.Digital));
 
             this.TriggerSources.Add(new TriggerSource(1,"Trigger1"));
             this.TriggerSources.Add(new TriggerSource(2,"Trigger2"));
@@ -31,7 +31,7 @@ namespace CyleMex.OscilloScope.Model {
             this.MaximumTriggerThreshold = 100;
             this.SupportContinueSample = true;
             this.SingleSamplingRate = 125;
-            this.MutilSamplingRate = 2;
+            this.MultiSamplingRate = 2;
             this.SupportChannelTrigger = true;
             this.SupportPositionTrigger = true;
             this.AxisGroups.Add(new System.Tuple<int,int>(0,0));
@@ -53,8 +53,8 @@ namespace CyleMex.OscilloScope.Model {
         public int SupportAnalogChannelCount { get; set; }
         public int SupportDigitalChannelCount { get; set; } = 4;
         public bool Support32Bit { get; set; }
-        public IList<AnalogChannelFunction> AnalogChannelFuntions { get; set; } = new List<AnalogChannelFunction>();
-        public IList<DigitalChannelFunction> DigitalChannelFuntions { get; set; } = new List<DigitalChannelFunction>();
+        public IList<AnalogChannelFunction> AnalogChannelFunctions { get; set; } = new List<AnalogChannelFunction>();
+        public IList<DigitalChannelFunction> DigitalChannelFunctions { get; set; } = new List<DigitalChannelFunction>();
         #endregion
         #region Trigger Information 
         public double TriggerThreshold { get; set; }
@@ -67,7 +67,7 @@ namespace CyleMex.OscilloScope.Model {
         #region SamplePara
         public bool SupportContinueSample { get; set; }
         public double SingleSamplingRate { get; set; }
-        public double MutilSamplingRate { get; set; }
+        public double MultiSamplingRate { get; set; }
         public bool SupportChannelTrigger { get; set; }
         public bool SupportPositionTrigger { get; set; }
         public List<System.Tuple<int,int>> AxisGroups { get; set; } = new List<System.Tuple<int,int>>();

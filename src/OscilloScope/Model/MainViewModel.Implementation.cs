@@ -18,7 +18,7 @@ namespace CyleMex.OscilloScope.Model
             this(chart, scopeService,sampleConfigManager, info, info.AxisCount, info.SingleSamplingRate,
             info.SupportContinueSample,
             info.SupportChannelTrigger, info.SupportPositionTrigger, info.TriggerSources, info.TriggerModes,
-            info.AnalogChannelFuntions, info.SupportAnalogChannelCount, info.DigitalChannelFuntions,
+            info.AnalogChannelFunctions, info.SupportAnalogChannelCount, info.DigitalChannelFunctions,
             info.SupportDigitalChannelCount,info.AxisGroups)
         {
 
@@ -28,10 +28,10 @@ namespace CyleMex.OscilloScope.Model
             SampleConfigManager sampleConfigManager,
             DriverInfo info,
             int axisCount, double singleSampleRating, bool supportContinueSample,
-            bool supportChannelTrigger, bool supportPositoinTrigger,
+            bool supportChannelTrigger, bool supportPositionTrigger,
             IEnumerable<TriggerSource> triggerSources, IEnumerable<TriggerMode> triggerModes,
-            IEnumerable<AnalogChannelFunction> analogChannelFuntions, int supportAnalogChannelCount,
-            IEnumerable<DigitalChannelFunction> digitalChannelFuntions, int supportDigitalChannelCount,List<Tuple<int,int>> groups)
+            IEnumerable<AnalogChannelFunction> analogChannelFunctions, int supportAnalogChannelCount,
+            IEnumerable<DigitalChannelFunction> digitalChannelFunctions, int supportDigitalChannelCount,List<Tuple<int,int>> groups)
         {
             if (chart == null)
                 throw new ArgumentNullException("chart");
@@ -62,14 +62,14 @@ namespace CyleMex.OscilloScope.Model
             TimeRangeItems = new ObservableCollection<ValueNameViewModel<double>>();
 
             SampleModel = new SampleViewModel(this, supportContinueSample, singleSampleRating);
-            var axises = new ObservableCollection<AxisViewModel>(
+            var axes = new ObservableCollection<AxisViewModel>(
                 Enumerable.Range(1, axisCount).Select(t => new AxisViewModel(t, String.Format("#{0:X6}",axisColors[t-1]), false)));
 
             var ranges = new ObservableCollection<double>
                              {.5, 1, 2, 5, 10, 20, 50, 100, 200, 500, 1000, 2000, 5000, 10000, 20000, 50000, 100000, 1000000};
 
-            functions = new ObservableCollection<AnalogChannelFunction>(analogChannelFuntions);
-            Axises = axises;
+            functions = new ObservableCollection<AnalogChannelFunction>(analogChannelFunctions);
+            Axes = axes;
             AnalogChannels.CollectionChanged += AnalogChannelsChanged;
             for (int i = 0; i < supportAnalogChannelCount; ++i)
             {
@@ -78,17 +78,17 @@ namespace CyleMex.OscilloScope.Model
                                            IsSelected = true,
                                            Is32Bit = true,
                                            Index = i + 1,
-                                           Axises = axises,
+                                           Axes = axes,
                                            Color =
                                                "#" + analogColors[i].ToString("X6"),
-                                           AvaliableRanges = ranges
+                                           AvailableRanges = ranges
                                        });
                 AnalogChannels[i].SelectedAxisIndex = 0;
                 AnalogChannels[i].RefreshChannelFunctions();
             }
 
             var dfuncs =
-                new ObservableCollection<DigitalChannelFunction>(digitalChannelFuntions);
+                new ObservableCollection<DigitalChannelFunction>(digitalChannelFunctions);
             DigitalChannels.CollectionChanged += DigitalChannelChanged;
             for (int i = 0; i < supportDigitalChannelCount; ++i)
             {
@@ -96,7 +96,7 @@ namespace CyleMex.OscilloScope.Model
                                         {
                                             IsSelected = true,
                                             Index = i + 1,
-                                            Axises = axises,
+                                            Axes = axes,
                                             ChannelFunctions = dfuncs,
                                             Color =
                                                 "#" +
@@ -115,7 +115,7 @@ namespace CyleMex.OscilloScope.Model
             TriggerSetup = new TriggerViewModel(this,
                                                 axisCount, triggerSources, triggerModes,
                                                 supportChannelTrigger,
-                                                supportPositoinTrigger);
+                                                supportPositionTrigger);
 
             SampleSetupTabText = StringResource.SampleSetupTabText;
             SampleSetupText = StringResource.SampleSetupText;
@@ -168,10 +168,10 @@ namespace CyleMex.OscilloScope.Model
                 return;
 
             var channel = AnalogChannels[channelIndex];
-            var rangeIndex = channel.AvaliableRanges.IndexOf(channel.Range);
+            var rangeIndex = channel.AvailableRanges.IndexOf(channel.Range);
             if (rangeIndex == -1)
             {
-                channel.Range = channel.AvaliableRanges[0];
+                channel.Range = channel.AvailableRanges[0];
                 return;
             }
 
@@ -179,8 +179,8 @@ namespace CyleMex.OscilloScope.Model
             if (rangeIndex < 0)
                 rangeIndex = 0;
             else
-                rangeIndex = Math.Min(rangeIndex, channel.AvaliableRanges.Count - 1);
-            channel.Range = channel.AvaliableRanges[rangeIndex];
+                rangeIndex = Math.Min(rangeIndex, channel.AvailableRanges.Count - 1);
+            channel.Range = channel.AvailableRanges[rangeIndex];
         }
 
         public void InitTimeRange()
@@ -225,21 +225,21 @@ namespace CyleMex.OscilloScope.Model
 
         public void ScrollAnalogRange(int indexDelta)
         {
-            var curIndex = AnalogChannel.AvaliableRanges.IndexOf(AnalogChannel.Range);
+            var curIndex = AnalogChannel.AvailableRanges.IndexOf(AnalogChannel.Range);
             if (curIndex >= 0)
             {
                 curIndex += indexDelta;
                 if (curIndex < 0)
                     curIndex = 0;
                 else
-                    curIndex = Math.Min(curIndex, AnalogChannel.AvaliableRanges.Count - 1);
+                    curIndex = Math.Min(curIndex, AnalogChannel.AvailableRanges.Count - 1);
             }
             else
             {
                 curIndex = 0;
             }
 
-            AnalogChannel.Range = AnalogChannel.AvaliableRanges[curIndex];
+            AnalogChannel.Range = AnalogChannel.AvailableRanges[curIndex];
         }
 
         public void ScrollPointRange(int indexDelta)
@@ -296,7 +296,7 @@ namespace CyleMex.OscilloScope.Model
                     {
                         this.Chart.RemovePoints(ch.Index, shvm.Index, false);
                     }
-                    this.Chart.RemoveHistoryVisiable(shvm.Index);
+                    this.Chart.RemoveHistoryVisible(shvm.Index);
                     SampleHistory.Remove(shvm);
                 }
             }
@@ -478,7 +478,7 @@ namespace CyleMex.OscilloScope.Model
         private void OnSelectAxisIndexChanged()
         {
             var index = this.SelectAxisIndex;
-            if (index < 0 || index >= Axises.Count)
+            if (index < 0 || index >= Axes.Count)
                 return;
 
             foreach (var channel in AnalogChannels)

@@ -39,7 +39,7 @@ namespace CyleMex.OscilloScope.Model
 
         public SampleViewModel SampleModel { get; set; }
 
-        public ObservableCollection<AxisViewModel> Axises { get; }
+        public ObservableCollection<AxisViewModel> Axes { get; }
 
         [DoNotCheckEquality]
         public int SelectAxisIndex { get; set; }
@@ -83,13 +83,13 @@ namespace CyleMex.OscilloScope.Model
 
         public double SampleProgress { get; set; }
 
-        public bool ProgressVisiable { get; set; }
+        public bool ProgressVisible { get; set; }
 
         public string ProgressTips { get; set; }
 
-        public bool TriggerSetupVisiable { get; set; }
+        public bool TriggerSetupVisible { get; set; }
 
-        public bool VersionVisiable { get; set; }
+        public bool VersionVisible { get; set; }
 
         public bool IsSampleConditionChanged { get; set; }
 

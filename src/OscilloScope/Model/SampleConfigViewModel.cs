@@ -8,7 +8,7 @@ namespace CyleMex.OscilloScope.Model
         public event PropertyChangedEventHandler PropertyChanged;
 
         public ObservableCollection<AnalogChannelFunction> AnalogFunctions { get; set; }
-        public ObservableCollection<AxisViewModel> Axises { get; set; }
+        public ObservableCollection<AxisViewModel> Axes { get; set; }
         public int AxisIndex { get; set; }
         public int FunctionIndex { get; set; }
         public int GroupIndex { get; set; }
@@ -21,7 +21,7 @@ namespace CyleMex.OscilloScope.Model
         public event PropertyChangedEventHandler PropertyChanged;
 
         public ObservableCollection<DigitalChannelFunction> DigitalFunctions { get; set; }
-        public ObservableCollection<AxisViewModel> Axises { get; set; }
+        public ObservableCollection<AxisViewModel> Axes { get; set; }
         public int AxisIndex { get; set; }
         public int FunctionIndex { get; set; }
         public int Index { get; set; }

@@ -34,7 +34,7 @@ namespace CyleMex.OscilloScope.Model
         {
             if (parent.HistoryOverlap)
             {
-                parent.Chart.SetHistoryVisiable(Index, Visible);
+                parent.Chart.SetHistoryVisible(Index, Visible);
             }
             else
             {
@@ -44,7 +44,7 @@ namespace CyleMex.OscilloScope.Model
                     {
                         if (historyViewModel == this)
                         {
-                            parent.Chart.SetHistoryVisiable(Index, Visible);
+                            parent.Chart.SetHistoryVisible(Index, Visible);
                         }
                         else
                         {
@@ -54,7 +54,7 @@ namespace CyleMex.OscilloScope.Model
                 }
                 else
                 {
-                    parent.Chart.SetHistoryVisiable(Index, Visible);
+                    parent.Chart.SetHistoryVisible(Index, Visible);
                 }
             }
 

@@ -12,7 +12,7 @@ namespace CyleMex.OscilloScope.Model
         {
         }
 
-        public SampleViewModel(MainViewModel parent, bool supportContinueSample, double singleSimpleRating)
+        public SampleViewModel(MainViewModel parent, bool supportContinueSample, double singleSampleRating)
         {
             if (parent == null)
             {
@@ -20,7 +20,7 @@ namespace CyleMex.OscilloScope.Model
             }
 
             this.parent = parent;
-            this.singleSimpleRating = singleSimpleRating;
+            this.singleSampleRating = singleSampleRating;
             
             SampleRatings = new ObservableCollection<double>();
             SampleModes = new ObservableCollection<SampleMode>
@@ -35,18 +35,18 @@ namespace CyleMex.OscilloScope.Model
             }
 
             SelectedSampleMode = SampleMode.SingleFrameWithHighPrecision;
-            parent.TriggerSetupVisiable = true;
+            parent.TriggerSetupVisible = true;
 
             for (var i = 0; i < 18; i++)
             {
-                SampleRatings.Add(Math.Pow(10, i / 9) * ((i % 9) + 1) * singleSimpleRating / 1000);
+                SampleRatings.Add(Math.Pow(10, i / 9) * ((i % 9) + 1) * singleSampleRating / 1000);
             }
             
             IsContinuousEnable = true;
 
             SampleModeText = Resource.StringResource.SampleModeText;
             SampleIntervalText = Resource.StringResource.SampleIntervalText;
-            ContinousSampleText = Resource.StringResource.ContinuousSampleText;
+            ContinuousSampleText = Resource.StringResource.ContinuousSampleText;
         }
 
         public ObservableCollection<double> SampleRatings { get; set; }
@@ -59,7 +59,7 @@ namespace CyleMex.OscilloScope.Model
         public bool IsContinuousEnable { get; set; }
         public string SampleModeText { get; set; }
         public string SampleIntervalText { get; set; }
-        public string ContinousSampleText { get; set; }
+        public string ContinuousSampleText { get; set; }
 
         public static IEnumerable<double> GetSampleRatings(SampleMode mode, double interval)
         {
@@ -111,11 +111,11 @@ namespace CyleMex.OscilloScope.Model
 
                     for (var i = 0; i < 18; i++)
                     {
-                        SampleRatings.Add(Math.Pow(10, i / 9) * ((i % 9) + 1) * singleSimpleRating / 1000);
+                        SampleRatings.Add(Math.Pow(10, i / 9) * ((i % 9) + 1) * singleSampleRating / 1000);
                     }
 
                     SelectedSampleRating = SampleRatings[7];
-                    parent.TriggerSetupVisiable = true;
+                    parent.TriggerSetupVisible = true;
                     break;
 
                 case SampleMode.MultipleFrameWithLowPrecision:
@@ -127,7 +127,7 @@ namespace CyleMex.OscilloScope.Model
                     }
 
                     SelectedSampleRating = 300;
-                    parent.TriggerSetupVisiable = false;
+                    parent.TriggerSetupVisible = false;
                     break;
 
                 default:
@@ -148,7 +148,7 @@ namespace CyleMex.OscilloScope.Model
 
 
                     SelectedSampleRating = 1;
-                    parent.TriggerSetupVisiable = false;
+                    parent.TriggerSetupVisible = false;
                     break;
             }
 
@@ -173,7 +173,7 @@ namespace CyleMex.OscilloScope.Model
         }
 
         private readonly MainViewModel parent;
-        private readonly double singleSimpleRating;
+        private readonly double singleSampleRating;
 
         public event PropertyChangedEventHandler PropertyChanged;
     }

@@ -35,7 +35,7 @@ namespace CyleMex.OscilloScope.Model
         public static void Copy(this AnalogChannelConfigViewModel dest, AnalogChannelConfigViewModel src)
         {
             dest.AnalogFunctions = src.AnalogFunctions;
-            dest.Axises = src.Axises;
+            dest.Axes = src.Axes;
             dest.AxisIndex = src.AxisIndex;
             dest.FunctionIndex = src.FunctionIndex;
             dest.GroupIndex = src.GroupIndex;
@@ -51,7 +51,7 @@ namespace CyleMex.OscilloScope.Model
         public static void Copy(this DigitalChannelConfigViewModel dest, DigitalChannelConfigViewModel src)
         {
             dest.DigitalFunctions = src.DigitalFunctions;
-            dest.Axises = src.Axises;
+            dest.Axes = src.Axes;
             dest.AxisIndex = src.AxisIndex;
             dest.FunctionIndex = src.FunctionIndex;
             dest.Index = src.Index;
