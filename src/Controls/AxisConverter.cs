@@ -14,9 +14,7 @@ namespace CyleMex.Controls
                 return value.ToString();
             }
 
-            var axisIndex = axis;
-
-            return $"{StringResource.AxisText} {axisIndex}";
+            return $"{StringResource.AxisText} {axis}";
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -33,10 +33,10 @@ namespace CyleMex.Controls
 
         static ChartCoordinate()
         {
-            EventManager.RegisterClassHandler(typeof(ChartCoordinate), ChartCoordinate.PreviewMouseLeftButtonDownEvent, (Delegate)new MouseButtonEventHandler(ChartCoordinate.HandleDoubleClick), true);
-            EventManager.RegisterClassHandler(typeof(ChartCoordinate), ChartCoordinate.MouseLeftButtonDownEvent, (Delegate)new MouseButtonEventHandler(ChartCoordinate.HandleDoubleClick), true);
-            EventManager.RegisterClassHandler(typeof(ChartCoordinate), ChartCoordinate.PreviewMouseRightButtonDownEvent, (Delegate)new MouseButtonEventHandler(ChartCoordinate.HandleDoubleClick), true);
-            EventManager.RegisterClassHandler(typeof(ChartCoordinate), ChartCoordinate.MouseRightButtonDownEvent, (Delegate)new MouseButtonEventHandler(ChartCoordinate.HandleDoubleClick), true);
+            EventManager.RegisterClassHandler(typeof(ChartCoordinate), ChartCoordinate.PreviewMouseLeftButtonDownEvent, new MouseButtonEventHandler(ChartCoordinate.HandleDoubleClick), true);
+            EventManager.RegisterClassHandler(typeof(ChartCoordinate), ChartCoordinate.MouseLeftButtonDownEvent, new MouseButtonEventHandler(ChartCoordinate.HandleDoubleClick), true);
+            EventManager.RegisterClassHandler(typeof(ChartCoordinate), ChartCoordinate.PreviewMouseRightButtonDownEvent, new MouseButtonEventHandler(ChartCoordinate.HandleDoubleClick), true);
+            EventManager.RegisterClassHandler(typeof(ChartCoordinate), ChartCoordinate.MouseRightButtonDownEvent, new MouseButtonEventHandler(ChartCoordinate.HandleDoubleClick), true);
         }
 
         public event MouseButtonEventHandler PreviewMouseDoubleClick
@@ -649,9 +649,8 @@ namespace CyleMex.Controls
 
         protected override HitTestResult HitTestCore(PointHitTestParameters hitTestParameters)
         {
-            Point hitPoint = hitTestParameters.HitPoint;
 
-            return new PointHitTestResult(this, hitPoint);
+            return new PointHitTestResult(this, hitTestParameters.HitPoint);
         }
     }
 }

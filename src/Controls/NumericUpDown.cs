@@ -57,7 +57,7 @@ namespace CyleMex.Controls
 			var nud = (NumericUpDown)sender;
 			if(!e.Handled && nud.tb != null)
 			{
-				if (e.OriginalSource == (object)nud)
+				if (e.OriginalSource == nud)
 				{
 					nud.tb.Focus();
 					e.Handled = true;

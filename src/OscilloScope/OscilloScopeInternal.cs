@@ -18,7 +18,6 @@ using CyleMex.Resource;
 
 namespace CyleMex.OscilloScope
 {
-    // 增量开发，先保持最小改动以减少风险
     public class OscilloScopeInternal : IDisposable
     {
         private readonly DriverInfo driverInfo;
@@ -248,8 +247,7 @@ namespace CyleMex.OscilloScope
             }
             else if (sample.SelectedSampleMode == SampleMode.MultipleFrameWithHighPrecision)
             {
-                int i_ret = InitPackageLength(analogChannels, digitalChannels);
-                if (i_ret < 1)
+                if (InitPackageLength(analogChannels, digitalChannels) < 1)
                 {
                     return;
                 }
@@ -506,7 +504,7 @@ namespace CyleMex.OscilloScope
 
                 ArraySegment<byte> segment = new ArraySegment<byte>(buffer);
 
-                if ((long)count != readByteCountPerFrame)
+                if (count != readByteCountPerFrame)
                     break;
 
                 int point;
@@ -608,8 +606,7 @@ namespace CyleMex.OscilloScope
             WriteData[2] = Convert.ToByte((uDataPointIndex >> 8) & 0xFF);
             WriteData[3] = Convert.ToByte((uDataPointIndex >> 0) & 0xFF);
 
-            ArraySegment<byte> tBuffer = new ArraySegment<byte>(buffer);
-            if (client.WriteAndReadDataBlock(0x9E50, 2, WriteData, 0x4000, iDataRegCount, tBuffer.Array) != (iDataRegCount * 2))
+            if (client.WriteAndReadDataBlock(0x9E50, 2, WriteData, 0x4000, iDataRegCount, buffer) != (iDataRegCount * 2))
             {
                 return 0;
             }

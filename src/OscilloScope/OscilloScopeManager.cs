@@ -40,9 +40,9 @@ namespace CyleMex.OscilloScope
             control.Width = width;
             control.Height = height;
 
-            var element = new AdornerDecorator { Child = (UIElement)control };
+            var element = new AdornerDecorator { Child = control };
 
-            source.RootVisual = (Visual)element;
+            source.RootVisual = element;
             source.AddHook(new HwndSourceHook(WndProc));
             return source.Handle;
         }
@@ -81,9 +81,7 @@ namespace CyleMex.OscilloScope
                 adapter.Path = path;
                 adapter.ConnectString = connect;
                 adapter.LanguagePostfix = languagePostfix;
-                var dbModel = adapter.Load();
-
-                scope.DbModel = dbModel;
+                scope.DbModel = adapter.Load();
                 return helper.Handle;
             }
             catch (Exception)

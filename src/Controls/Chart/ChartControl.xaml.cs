@@ -412,8 +412,7 @@ namespace CyleMex.Controls.Chart
                             lastAreaYMax = valuePositionMax2;
                             SetScaleChannel(scaleChannelIndex);
 
-                            ZoomChangedEventArgs eventArgs = new ZoomChangedEventArgs(Direction.Out, property);
-                            ZoomChanged?.Invoke(this, eventArgs);
+                            ZoomChanged?.Invoke(this, new ZoomChangedEventArgs(Direction.Out, property));
                         }
                     }
 
@@ -1289,15 +1288,11 @@ namespace CyleMex.Controls.Chart
 
         private void OnMouseUp(object sender, MouseButtonEventArgs e)
         {
-            Point position = e.GetPosition(chartAnalog);
-
             EndZoom(e.ChangedButton);
         }
 
         private void OnMouseLeave(object sender, MouseEventArgs e)
         {
-            Point position = e.GetPosition(chartAnalog);
-
             EndZoom(MouseButton.Left);
             if (traceAdorner != null)
             {
@@ -1380,7 +1375,6 @@ namespace CyleMex.Controls.Chart
             GetPointPositionRange(digitalChannels.Values, pointRange, divWidth, out double digitalPointMax, out double digitalPointMin);
 
             double maxPointPosition = Math.Max(analogPointMax, digitalPointMax);
-            double minPointPosition = Math.Min(analogPointMin, digitalPointMin);
 
             if (point.X + locationX > maxPointPosition)
             {
@@ -1481,7 +1475,6 @@ namespace CyleMex.Controls.Chart
                     GetPointPositionRange(digitalChannels.Values, pointRange, divWidth, out double digitalPointMax, out double digitalPointMin);
 
                     double maxPointPosition = Math.Max(analogPointMax, digitalPointMax);
-                    double minPointPosition = Math.Min(analogPointMin, digitalPointMin);
 
                     if (position.X + locationX > maxPointPosition)
                     {
@@ -1512,7 +1505,6 @@ namespace CyleMex.Controls.Chart
                     GetPointPositionRange(digitalChannels.Values, pointRange, divWidth, out double digitalPointMax, out double digitalPointMin);
 
                     double maxPointPosition = Math.Max(analogPointMax, digitalPointMax);
-                    double minPointPosition = Math.Min(analogPointMin, digitalPointMin);
 
                     if (position.X + locationX > maxPointPosition)
                     {
@@ -1708,9 +1700,7 @@ namespace CyleMex.Controls.Chart
 
         private void VScroll(int delta)
         {
-            double value = vScroll.Value;
-
-            double tempValue = delta / 120 * -100 + value;
+            double tempValue = delta / 120 * -100 + vScroll.Value;
 
             if (tempValue > vScroll.Maximum)
             {
@@ -1725,9 +1715,7 @@ namespace CyleMex.Controls.Chart
 
         private void HScroll(int delta)
         {
-            double value = hScroll.Value;
-
-            double tempValue = delta / 120 * 100 + value;
+            double tempValue = delta / 120 * 100 + hScroll.Value;
 
             if (tempValue > hScroll.Maximum)
             {

@@ -48,8 +48,7 @@ namespace CyleMex.OscilloScope.DataBase
         {
             using (Stream stream = new FileStream(this.Path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
             {
-                BinaryFormatter formatter = new BinaryFormatter();
-                formatter.Serialize(stream, db);
+                new BinaryFormatter().Serialize(stream, db);
             }
         }
 

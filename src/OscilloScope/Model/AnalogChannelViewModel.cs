@@ -288,9 +288,8 @@ namespace CyleMex.OscilloScope.Model
 
         private void OnColorChanged()
         {
-            ChannelColorChangedEventArgs args = new ChannelColorChangedEventArgs(
-                this.Index, MainViewModel.StringToBrush(this.Color), false);
-            this.parent.RaiseChannelColorChanged(args);
+            this.parent.RaiseChannelColorChanged(new ChannelColorChangedEventArgs(
+                this.Index, MainViewModel.StringToBrush(this.Color), false));
 
             this.parent.Chart.SetAnalogBrush(this.Index, MainViewModel.StringToBrush(this.Color));
             if (!this.parent.IsRunning)

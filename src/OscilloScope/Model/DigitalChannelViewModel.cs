@@ -185,8 +185,7 @@ namespace CyleMex.OscilloScope.Model {
             this.AxisChanged?.Invoke(this,this.Axes[this.SelectedAxisIndex]);
         }
         private void OnColorChanged() {
-            var args = new ChannelColorChangedEventArgs(this.Index,MainViewModel.StringToBrush(this.Color),true);
-            this.parent.RaiseChannelColorChanged(args);
+            this.parent.RaiseChannelColorChanged(new ChannelColorChangedEventArgs(this.Index,MainViewModel.StringToBrush(this.Color),true));
             this.parent.Chart.SetDigitalBrush(this.Index,MainViewModel.StringToBrush(this.Color));
             if(!this.parent.IsRunning) {
                 this.parent.Chart.Refresh(ChartRefreshOperation.Refresh);

@@ -573,8 +573,7 @@ namespace CyleMex.OscilloScope.Model
             SampleConfigList.Add(SampleConfig.QuickConfig);
             foreach (var sc in sampleConfigManager.GetSampleConfig(this.Info.DriverSeries, this.Info.BusType))
                 this.SampleConfigList.Add(sc);
-            var result = from s in this.SampleConfigList select new TextViewModel(s.Name);
-            this.SampleConfigNames = new ObservableCollection<TextViewModel>(result);
+            this.SampleConfigNames = new ObservableCollection<TextViewModel>(from s in this.SampleConfigList select new TextViewModel(s.Name));
             this.SelectedSampleConfigIndex = 0;
         }
 
@@ -594,8 +593,7 @@ namespace CyleMex.OscilloScope.Model
 
         public void UpdateSampleConfig()
         {
-            var sc = this.SampleConfigList[this.SelectedSampleConfigIndex];
-            SaveSampleConfigViewModel(sc);
+            SaveSampleConfigViewModel(this.SampleConfigList[this.SelectedSampleConfigIndex]);
             ConfigManager.Save(this.SampleConfigList, this.Info.DriverSeries, this.Info.BusType);
         }
 
@@ -633,7 +631,7 @@ namespace CyleMex.OscilloScope.Model
             config.TriggerCondition = TriggerSetup.SelectedTriggerSource1.Value;
             config.TriggerMode = TriggerSetup.SelectedTriggerMode.Value;
             config.TriggerThreshold = TriggerSetup.TriggerThreshold;
-            config.TriggerPostion = (int)TriggerSetup.Position;
+            config.TriggerPostion = TriggerSetup.Position;
 
             foreach (var vm in AnalogChannels)
             {
@@ -666,7 +664,7 @@ namespace CyleMex.OscilloScope.Model
             if (sc.SampleInteval < 0 || sc.SampleInteval >= SampleModel.SampleRatings.Count) rating = SampleModel.SampleRatings.FirstOrDefault();
             else
             {
-                rating = this.SampleModel.SampleRatings[(int)sc.SampleInteval];
+                rating = this.SampleModel.SampleRatings[sc.SampleInteval];
             }
             this.SampleModel.SelectedSampleRating = rating;
 
