@@ -1371,8 +1371,8 @@ namespace CyleMex.Controls.Chart
                 return;
             }
 
-            GetPointPositionRange(analogChannels.Values, pointRange, divWidth, out double analogPointMax, out double analogPointMin);
-            GetPointPositionRange(digitalChannels.Values, pointRange, divWidth, out double digitalPointMax, out double digitalPointMin);
+            GetPointPositionRange(analogChannels.Values, pointRange, divWidth, out double analogPointMax, out _);
+            GetPointPositionRange(digitalChannels.Values, pointRange, divWidth, out double digitalPointMax, out _);
 
             double maxPointPosition = Math.Max(analogPointMax, digitalPointMax);
 
@@ -1471,8 +1471,8 @@ namespace CyleMex.Controls.Chart
                         return;
                     }
 
-                    GetPointPositionRange(analogChannels.Values, pointRange, divWidth, out double analogPointMax, out double analogPointMin);
-                    GetPointPositionRange(digitalChannels.Values, pointRange, divWidth, out double digitalPointMax, out double digitalPointMin);
+                    GetPointPositionRange(analogChannels.Values, pointRange, divWidth, out double analogPointMax, out _);
+                    GetPointPositionRange(digitalChannels.Values, pointRange, divWidth, out double digitalPointMax, out _);
 
                     double maxPointPosition = Math.Max(analogPointMax, digitalPointMax);
 
@@ -1501,8 +1501,8 @@ namespace CyleMex.Controls.Chart
                         return;
                     }
 
-                    GetPointPositionRange(analogChannels.Values, pointRange, divWidth, out double analogPointMax, out double analogPointMin);
-                    GetPointPositionRange(digitalChannels.Values, pointRange, divWidth, out double digitalPointMax, out double digitalPointMin);
+                    GetPointPositionRange(analogChannels.Values, pointRange, divWidth, out double analogPointMax, out _);
+                    GetPointPositionRange(digitalChannels.Values, pointRange, divWidth, out double digitalPointMax, out _);
 
                     double maxPointPosition = Math.Max(analogPointMax, digitalPointMax);
 
