@@ -46,7 +46,7 @@ namespace CyleMex.OscilloScope.DataBase
 
         public void Save(DbModel db)
         {
-            using (Stream stream = new FileStream(this.Path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
+            using (Stream stream = new FileStream(this.Path, FileMode.Create, FileAccess.Write, FileShare.None))
             {
                 new BinaryFormatter().Serialize(stream, db);
             }
