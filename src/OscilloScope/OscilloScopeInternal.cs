@@ -62,7 +62,7 @@ namespace CyleMex.OscilloScope
                 return;
             }
 
-            if (axisIndex < 0 && axisIndex >= supportAnalogChannelCount)
+            if (axisIndex < 0 || axisIndex >= supportAnalogChannelCount)
             {
                 return;
             }
@@ -153,7 +153,7 @@ namespace CyleMex.OscilloScope
                 return;
             }
 
-            if (sampleTask != null && sampleTask.Status == TaskStatus.Running)
+            if (sampleTask != null && !sampleTask.IsCompleted)
             {
                 return;
             }
