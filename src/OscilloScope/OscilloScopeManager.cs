@@ -102,8 +102,10 @@ namespace CyleMex.OscilloScope
             using (var archive = new OpzArchive(path, false))
             {
                 var tmpScopePath = Path.GetTempFileName();
+                File.Delete(tmpScopePath);
                 tmpScopePath = Path.ChangeExtension(tmpScopePath, ".msmcsf");
                 var tmpParamPath = Path.GetTempFileName();
+                File.Delete(tmpParamPath);
                 tmpParamPath = Path.ChangeExtension(tmpParamPath, ".msm");
 
                 archive.Extract(tmpScopePath, "osc");

@@ -14,11 +14,19 @@ namespace CyleMex.OscilloScope.DataBase
                 path,
                 create ? FileMode.Create : FileMode.Open);
 
-            _zip = new ZipArchive(
-                _stream,
-                create ?
-                    ZipArchiveMode.Update :
-                    ZipArchiveMode.Read);
+            try
+            {
+                _zip = new ZipArchive(
+                    _stream,
+                    create ?
+                        ZipArchiveMode.Update :
+                        ZipArchiveMode.Read);
+            }
+            catch
+            {
+                _stream.Dispose();
+                throw;
+            }
         }
 
         public void Compress(string file, string key)
