@@ -116,6 +116,7 @@ namespace CyleMex.OscilloScope.DataBase
         /// <returns>DbModel.</returns>
         public DbModel Load()
         {
+            this.initSeriesCode = false;
             using (OleDbConnection conn = new OleDbConnection(ConnectString))
             {
                 using (var stream = new FileStream(this.Path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
