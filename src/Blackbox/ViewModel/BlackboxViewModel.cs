@@ -153,7 +153,7 @@ namespace CyleMex.Blackbox.ViewModel
                 if (src.Name.ToUpper().Contains("DI") || src.Name.ToUpper().Contains("DO"))
                 {
                     count = 16;
-                    for (int i = 0; i <= count; i++)
+                    for (int i = 0; i < count; i++)
                     {
                         this.DigitalChannelSources.Add(new BitChannelSource(
                                                            src.Number,
