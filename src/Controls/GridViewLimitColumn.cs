@@ -12,9 +12,9 @@ namespace CyleMex.Controls
 
         #region Dependency properties
 
-        public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register("Minimum", typeof(double), typeof(GridViewLimitColumn), new PropertyMetadata(double.MinValue));
+        public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register("Minimum", typeof(double), typeof(GridViewLimitColumn), new PropertyMetadata(double.MinValue, CoerceWidthToLimits));
 
-        public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register("Maximum", typeof(double), typeof(GridViewLimitColumn), new PropertyMetadata(double.MaxValue));
+        public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register("Maximum", typeof(double), typeof(GridViewLimitColumn), new PropertyMetadata(double.MaxValue, CoerceWidthToLimits));
 
         #endregion Dependency properties
 
@@ -34,6 +34,11 @@ namespace CyleMex.Controls
 
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+        }
+
+        private static void CoerceWidthToLimits(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            d.CoerceValue(WidthProperty);
         }
 
         private static object CoerceValue(DependencyObject d, object value)
