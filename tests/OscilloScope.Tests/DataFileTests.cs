@@ -79,6 +79,12 @@ namespace CyleMex.Tests
             Assert.Equal(".msm", Path.GetExtension(paramPath));
             Assert.Equal("scope data", File.ReadAllText(scopePath));
             Assert.Equal("parameters", File.ReadAllText(paramPath));
+            Assert.False(File.Exists(Path.ChangeExtension(scopePath, ".tmp")));
+            Assert.False(File.Exists(Path.ChangeExtension(paramPath, ".tmp")));
+
+            File.WriteAllText(opz, "not a zip archive");
+            Assert.Throws<InvalidDataException>(() => OscilloScopeManager.ExtractScopeFile(opz, ref scopePath, ref paramPath));
+            File.Open(opz, FileMode.Open).Dispose();
             File.Delete(opz);
             File.Delete(scopePath);
             File.Delete(paramPath);
@@ -144,7 +150,9 @@ namespace CyleMex.Tests
             var path = TempFile(".msmcsf");
             var adapter = DbAdapterFactory.Create("msmcsf");
             adapter.Path = path;
+            File.WriteAllBytes(path, new byte[1 << 20]);
             adapter.Save(db);
+            Assert.True(new FileInfo(path).Length < 1 << 20);
 
             var reader = DbAdapterFactory.Create(Path.GetExtension(path).TrimStart('.'));
             reader.Path = path;
