@@ -12,7 +12,8 @@ namespace CyleMex.OscilloScope.DataBase
         {
             _stream = File.Open(
                 path,
-                create ? FileMode.Create : FileMode.Open);
+                create ? FileMode.Create : FileMode.Open,
+                create ? FileAccess.ReadWrite : FileAccess.Read);
 
             try
             {
