@@ -62,7 +62,7 @@ namespace CyleMex.OscilloScope
                 return;
             }
 
-            if (axisIndex < 0 || axisIndex >= supportAnalogChannelCount)
+            if (axisIndex < 0)
             {
                 return;
             }
